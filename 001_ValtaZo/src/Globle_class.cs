@@ -7,7 +7,9 @@ namespace ValtaZo
     public enum CustomDeviceType
     {
         phone,
-        pad
+        pad,
+        pc,
+        Formal
     }
 
     public enum CustomViewState

@@ -7,6 +7,7 @@ using Android.Support.V4.App;
 using Android.App;
 using Android.Content;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ValtaZo.Droid.NxLoginHelper))]
 namespace ValtaZo.Droid
 {
     /// <summary>

@@ -6,6 +6,7 @@ using ValtaZo;
 using Xamarin.Forms;
 using ValtaZo.Droid;
 
+[assembly: Dependency(typeof(ValtaZo.Droid.SaveAndLoad))]
 namespace ValtaZo.Droid
 {
     /// <summary>

@@ -1,6 +1,7 @@
 using Android.Content;
 using Android.App;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ValtaZo.Droid.UserConfigAndroid))]
 namespace ValtaZo.Droid
 {
     /// <summary>

@@ -46,8 +46,8 @@ namespace ValtaZo.Droid
         public static void StartPushService(Context curContext)
         {
             string serverName = "com.cfiir.service.pushmessageservice";
-            //服务名称对应上面mainfest注册里的服务名称
-            if (!isServiceStarted(curContext, serverName))
+            //已启动的服务按mainfest注册里的服务名称(ylHybridMsgServer的Service Name)查找，启动时按服务的action
+            if (!isServiceStarted(curContext, "com.cfiir.ylhybridpushservice"))
             {
                 Intent intent = new Intent(serverName);
                 //因为服务名称是唯一的，这样在手机安装到其他应用的时候能保证能够找到

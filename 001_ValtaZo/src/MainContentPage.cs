@@ -273,7 +273,7 @@ namespace ValtaZo
                 BackgroundColor = Color.Gray
             };
 
-            if (GlobleConfig.CurDeviceType == CustomDeviceType.pc)
+            if (GlobleConfig.CurDeviceType != CustomDeviceType.pad)
             {
                 AbsoluteLayout.SetLayoutBounds(cficnWeb, new Rectangle(0, 0, 1, 1));
                 AbsoluteLayout.SetLayoutFlags(cficnWeb, AbsoluteLayoutFlags.All);
@@ -408,7 +408,7 @@ namespace ValtaZo
             MainGridLayout.ColumnSpacing = 0;
             MainGridLayout.RowSpacing = 0;
             MainGridLayout.VerticalOptions = LayoutOptions.FillAndExpand;
-            if (GlobleConfig.CurDeviceType == CustomDeviceType.pc)
+            if (GlobleConfig.CurDeviceType != CustomDeviceType.pad)
             {
                 MainGridLayout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(42, GridUnitType.Absolute) });
                 MainGridLayout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Absolute) });

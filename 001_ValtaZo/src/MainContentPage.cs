@@ -1346,6 +1346,7 @@ namespace ValtaZo
                         DependencyService.Get<INxLoginHelper>().SetLocalNotification(NxMsgList,()=> {
                             RefreshMessageList(true, false);
                         });
+                        RefreshMessageList(true, false);
                     });
                 }
                 catch (Exception)

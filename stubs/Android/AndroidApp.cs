@@ -141,6 +141,7 @@ namespace Android.Content
                     instance.OnCreate();
                 }
             }
+            StandIn.Device.Print("service", "start " + Android.App.Service.JavaName(type));
             instance.OnStartCommand(service, 0, Interlocked.Increment(ref startId));
             return new ComponentName(PackageName, Android.App.Service.JavaName(type));
         }

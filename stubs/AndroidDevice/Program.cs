@@ -61,9 +61,10 @@ class Program
             case "tap": Tap(arg); break;
             case "go": FrontWebView()?.UserNavigate(arg); break;
             case "answer":
-                var dialog = StandInDevice.Dialogs.LastOrDefault(d => d.Buttons.Any(b => b.Key == arg));
+                var dialog = StandInDevice.Dialogs.LastOrDefault(d => d.Buttons.Any(b => b.Key == arg))
+                    ?? StandInDevice.Dialogs.LastOrDefault(d => d.Buttons.Any(b => b.Key?.StartsWith(arg) == true));
                 if (dialog == null) StandInDevice.Print("error", "no dialog with " + arg);
-                else dialog.Answer(arg);
+                else dialog.Answer(dialog.Buttons.Select(b => b.Key).FirstOrDefault(k => k == arg) ?? dialog.Buttons.First(b => b.Key?.StartsWith(arg) == true).Key);
                 break;
             case "back": activity.OnKeyDown(Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back)); break;
             case "notification":
@@ -107,6 +108,16 @@ class Program
             if (e is Label l && !string.IsNullOrEmpty(l.Text)) StandInDevice.Print("screen", "label " + l.Text);
             else if (e is Button b) StandInDevice.Print("screen", "button " + b.Text);
             else if (e is Image i && i.Source is FileImageSource f) StandInDevice.Print("screen", "image " + f.File);
+            else if (e is ListView list && list.ItemsSource != null)
+            {
+                foreach (var item in list.ItemsSource)
+                {
+                    var cell = (ViewCell)list.ItemTemplate.CreateContent();
+                    cell.BindingContext = item;
+                    var labels = ShownElements(cell.View).OfType<Label>().ToList();
+                    StandInDevice.Print("screen", "item " + string.Join(" | ", labels.Select(x => x.Text)) + " (" + labels.FirstOrDefault()?.TextColor.ToHex() + ")");
+                }
+            }
             else if (Renderers.Get(e) is ViewRenderer<ValtaZo.MyWebBrowser, Android.Webkit.WebView> r)
             {
                 var web = r.Control;
@@ -127,7 +138,7 @@ class Program
     {
         var shown = ShownElements(activity.TopPage).ToList();
         Func<Element, string> name = e => e is Label l ? l.Text : e is Button b ? b.Text : e is Image i && i.Source is FileImageSource f ? f.File : null;
-        var target = shown.FirstOrDefault(e => name(e) == text) ?? shown.FirstOrDefault(e => name(e)?.StartsWith(text) == true);
+        var target = shown.FirstOrDefault(e => name(e) == text) ?? shown.FirstOrDefault(e => name(e)?.Contains(text) == true);
         if (target is Button button) { ((IButtonController)button).SendClicked(); return; }
         for (var e = target; e != null; e = e.Parent)
         {

@@ -18,6 +18,7 @@ using StandInDevice = StandIn.Device;
 class Program
 {
     static FormsAppCompatActivity activity;
+    static IWebProxy online;
 
     static int Main()
     {
@@ -78,7 +79,13 @@ class Program
                 break;
             case "sleep": Xamarin.Forms.Application.Current.SendSleep(); break;
             case "resume": Xamarin.Forms.Application.Current.SendResume(); break;
-            case "network": StandInDevice.NetworkOn = arg == "on"; StandInDevice.Print("network", arg); break;
+            case "network":
+                // Off: the app's own HTTP requests go to a port where nothing answers.
+                StandInDevice.NetworkOn = arg == "on";
+                online ??= WebRequest.DefaultWebProxy;
+                WebRequest.DefaultWebProxy = StandInDevice.NetworkOn ? online : new WebProxy("http://127.0.0.1:9");
+                StandInDevice.Print("network", arg);
+                break;
             default: StandInDevice.Print("error", "unknown action " + verb); break;
         }
     }

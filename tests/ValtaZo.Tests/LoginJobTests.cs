@@ -36,14 +36,25 @@ namespace ValtaZo.Tests
         }
 
         [Fact]
-        public void ServerList_NetworkOff_AlertsAndUsesBuiltInList()
+        public void ServerList_NetworkOff_AlertsAndUsesBuiltInList_ThenTheSavedOne()
         {
-            using var backend = new Backend();
-            using var phone = new Phone(backend, null, "network off");
-            phone.WaitFor("[alert] 提示 网络连接异常，请检测网络是否畅通！");
-            phone.Do("answer 确定");
-            phone.WaitFor("[web 3] finished about:blank");
-            Assert.Contains(phone.Screen(), l => l.Contains("2:中国网通1"));
+            using var backend = new Backend(b => b.Set("serverlist.txt", "nxserver", "内线甲|http://vipdx1.market.example"));
+            string home;
+            using (var phone = new Phone(backend, null, "network off"))
+            {
+                home = phone.Home;
+                phone.WaitFor("[alert] 提示 网络连接异常，请检测网络是否畅通！");
+                phone.Do("answer 确定");
+                phone.WaitFor("[web 3] finished about:blank");
+                Assert.Contains(phone.Screen(), l => l.Contains("2:中国网通1"));
+            }
+            using (var online = new Phone(backend, home))
+                online.WaitFor("[web 3] finished about:blank");
+            using var offline = new Phone(backend, home, "network off");
+            offline.WaitFor("[alert] 提示 网络连接异常");
+            offline.Do("answer 确定");
+            offline.WaitFor("[web 3] finished about:blank");
+            Assert.Contains(offline.Screen(), l => l.Contains("0:内线甲"));
         }
 
         [Fact]

@@ -42,10 +42,13 @@ namespace StandIn
                 catch (Exception ex) { Print("error", ex.GetType().Name + ": " + ex.Message); }
                 try { AfterEachItem?.Invoke(); }
                 catch (Exception ex) { Print("error", ex.GetType().Name + ": " + ex.Message); }
+                if (stopped) return;
             }
         }
 
-        public static void Quit() => queue.CompleteAdding();
+        /// <summary>Ends the main loop after what is queued before it.</summary>
+        public static void Quit() => queue.Add(() => stopped = true);
+        static volatile bool stopped;
 
         public static string Setting(string key, string fallback) => Settings.TryGetValue(key, out var v) ? v : fallback;
 

@@ -27,12 +27,10 @@ namespace Xamarin.Forms
 
     public static class Forms
     {
-        internal static Context Context;
         public static bool IsInitialized { get; private set; }
 
         public static void Init(Context activity, Bundle bundle)
         {
-            Context = activity;
             if (IsInitialized) return;
             Device.PlatformServices = new Platform.Android.AndroidPlatformServices();
             Device.SetIdiom(TargetIdiom.Phone);

@@ -90,12 +90,6 @@ class Program
         }
     }
 
-    static bool Shown(Element e)
-    {
-        for (; e != null; e = e.Parent) if (e is VisualElement v && !v.IsVisible) return false;
-        return true;
-    }
-
     static System.Collections.Generic.IEnumerable<Element> ShownElements(Element e)
     {
         if (e is VisualElement v && !v.IsVisible) yield break;

@@ -16,7 +16,7 @@ string[] Lines(string file) => File.ReadAllLines(Path.Combine(dataDir, file), En
     .Where(l => l.Trim() != "" && !l.StartsWith("#")).ToArray();
 Dictionary<string, string> Settings() => Lines("serverlist.txt").ToDictionary(l => l.Split('=', 2)[0], l => l.Split('=', 2)[1]);
 string[] User(string name) => Lines("users.txt").Select(l => l.Split('|')).FirstOrDefault(u => u[0].Equals(name, StringComparison.OrdinalIgnoreCase));
-bool HostIn(string key, string host) => Settings()[key].Split(',').Any(s => new Uri(s.Split('|')[1]).Host.Equals(host, StringComparison.OrdinalIgnoreCase));
+bool HostIn(Dictionary<string, string> settings, string key, string host) => settings[key].Split(',').Any(s => new Uri(s.Split('|')[1]).Host.Equals(host, StringComparison.OrdinalIgnoreCase));
 string Page(string title, string body) => "<html><head><title>" + title + "</title></head><body>" + body + "</body></html>";
 string Link(string href, string text) => "<a href=\"" + href + "\">" + text + "</a> ";
 
@@ -26,14 +26,15 @@ app.Run(async context =>
     string host = request.Host.Host.ToLowerInvariant(), path = request.Path.Value.ToLowerInvariant();
     string url = request.Scheme + "://" + request.Host + request.Path + request.QueryString;
     var form = request.HasFormContentType ? await request.ReadFormAsync() : null;
+    var settings = Settings();
     string answer;
     if (host == "www.serverlist.example" && path == "/ylwebsetnx.htm")
-        answer = ServerList(request.Query["version"]);
-    else if (path.EndsWith("/xlogin.aspx") && HostIn("hqserver", host))
+        answer = ServerList(settings, request.Query["version"]);
+    else if (path.EndsWith("/xlogin.aspx") && HostIn(settings, "hqserver", host))
         answer = HqLogin(form);
-    else if (path == "/xlogin.aspx" && HostIn("nxserver", host))
+    else if (path == "/xlogin.aspx" && HostIn(settings, "nxserver", host))
         answer = NxLogin(context, form);
-    else if (HostIn("nxserver", host))
+    else if (HostIn(settings, "nxserver", host))
         answer = NxPage(context, host, path);
     else if ((host == "push.example" || host == "msg.news.example") && path == "/ylhttp/ylmessage.aspx")
         answer = PushMessages(request.Query);
@@ -44,9 +45,8 @@ app.Run(async context =>
 });
 app.Run();
 
-string ServerList(string clientVersion)
+string ServerList(Dictionary<string, string> s, string clientVersion)
 {
-    var s = Settings();
     string update = Version.TryParse(clientVersion, out var client) && client < Version.Parse(s["version"])
         ? "<div id=\"update_url\">" + s["update_url"] + "</div>" : "";
     return Page("server list", "<nxserver>" + s["nxserver"] + "</nxserver><hqserver>" + s["hqserver"] + "</hqserver>" + update +

@@ -29,7 +29,7 @@ namespace ValtaZo.Tests
             using var phone = new Phone(backend);
             phone.WaitFor("[alert] 提示 发现新版本，是否升级？");
             phone.Do("answer 取消");
-            phone.WaitFor("[web 3] finished about:blank");
+            phone.WaitFor(Phone.FormShown);
             var screen = phone.Screen();
             Assert.Contains(screen, l => l.Contains("0:内线甲"));
             Assert.DoesNotContain(screen, l => l.Contains("registeredBtn"));
@@ -45,15 +45,15 @@ namespace ValtaZo.Tests
                 home = phone.Home;
                 phone.WaitFor("[alert] 提示 网络连接异常，请检测网络是否畅通！");
                 phone.Do("answer 确定");
-                phone.WaitFor("[web 3] finished about:blank");
+                phone.WaitFor(Phone.FormShown);
                 Assert.Contains(phone.Screen(), l => l.Contains("2:中国网通1"));
             }
             using (var online = new Phone(backend, home))
-                online.WaitFor("[web 3] finished about:blank");
+                online.WaitFor(Phone.FormShown);
             using var offline = new Phone(backend, home, "network off");
             offline.WaitFor("[alert] 提示 网络连接异常");
             offline.Do("answer 确定");
-            offline.WaitFor("[web 3] finished about:blank");
+            offline.WaitFor(Phone.FormShown);
             Assert.Contains(offline.Screen(), l => l.Contains("0:内线甲"));
         }
 
@@ -62,7 +62,7 @@ namespace ValtaZo.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            phone.WaitFor("[web 3] finished about:blank");
+            phone.WaitFor(Phone.FormShown);
             phone.Do(Phone.GuestLogin);
             int main = phone.WaitFor("[page] MainContentPage");
             phone.WaitFor("finished http://zendelor.cn/bcA0A4127A5531.html", main);
@@ -74,7 +74,7 @@ namespace ValtaZo.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            phone.WaitFor("[web 3] finished about:blank");
+            phone.WaitFor(Phone.FormShown);
             phone.Do(Phone.Login("zhangsan", "pass1234"));
             phone.WaitFor("load POST http://ylwebdx1.market.example:4080/ylhttp/xlogin.aspx");
             int main = phone.WaitFor("[page] MainContentPage");
@@ -88,7 +88,7 @@ namespace ValtaZo.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            phone.WaitFor("[web 3] finished about:blank");
+            phone.WaitFor(Phone.FormShown);
             phone.Do(Phone.Login("", "pass1234"));
             phone.WaitFor("[alert] 提示 密码或用户名有误！");
             phone.Do("answer 确定", Phone.Login("zhangsan", "wrong"));
@@ -100,7 +100,7 @@ namespace ValtaZo.Tests
             phone.WaitFor("[page] MainContentPage");
             phone.Do("network on", "tap settingBtn.png", "answer 重新登陆");
             int login = phone.WaitFor("[page] 用户登录", phone.Lines.Count);
-            phone.WaitFor("[web 3] finished about:blank", login);
+            phone.WaitFor(Phone.FormShown, login);
             backend.Dispose();
             phone.Do(Phone.Login("zhangsan", "pass1234"));
             phone.WaitFor("内线服务器登陆失败，是否重新登陆？M0", login);
@@ -114,7 +114,7 @@ namespace ValtaZo.Tests
             using (var phone = new Phone(backend))
             {
                 home = phone.Home;
-                phone.WaitFor("[web 3] finished about:blank");
+                phone.WaitFor(Phone.FormShown);
                 phone.Do(Phone.Login("zhangsan", "pass1234", remember: true));
                 phone.WaitFor("会员 zhangsan 的内线内容");
                 string saved = phone.Documents("userConfig.cfg");
@@ -123,7 +123,7 @@ namespace ValtaZo.Tests
                 Assert.Matches("<userpwd>[0-9A-F]{64}</userpwd>", saved);
             }
             using var again = new Phone(backend, home);
-            again.WaitFor("[web 3] finished about:blank");
+            again.WaitFor(Phone.FormShown);
             var screen = again.Screen();
             Assert.Contains(screen, l => l.EndsWith("input user_text=zhangsan"));
             Assert.Contains(screen, l => l.EndsWith("input pwd_text=pass1234"));
@@ -138,7 +138,7 @@ namespace ValtaZo.Tests
                 ("winform:registered", "用户注册", "https://vip.finportal.example/register.aspx") })
             {
                 using var phone = new Phone(backend);
-                phone.WaitFor("[web 3] finished about:blank");
+                phone.WaitFor(Phone.FormShown);
                 phone.Do("go " + command);
                 int page = phone.WaitFor("[page] " + title);
                 phone.WaitFor("load GET " + url, page);

@@ -6,20 +6,11 @@ namespace ValtaZo.Tests
     /// <summary>Jobs 7, 8, 9, 13 and 14: the main page's web views, settings, Back key, sleep and resume.</summary>
     public class MainPageJobTests
     {
-        static Phone LoggedIn(Backend backend, string loginAction, string waitFor)
-        {
-            var phone = new Phone(backend);
-            phone.WaitFor("[web 3] finished about:blank");
-            phone.Do(loginAction);
-            phone.WaitFor(waitFor);
-            return phone;
-        }
-
         [Fact]
         public void MainWebView_RewritesQuoteLinks_HidesVipPages_ReloadsHome()
         {
             using var backend = new Backend(b => b.Set("serverlist.txt", "showvippage", "no"));
-            using var phone = LoggedIn(backend, Phone.GuestLogin, "finished http://zendelor.cn/bcA0A4127A5531.html");
+            using var phone = Phone.LoggedIn(backend, Phone.GuestLogin, "finished http://zendelor.cn/bcA0A4127A5531.html");
             int from = phone.Lines.Count;
             phone.Do("go http://quote.zendelor.cn/quote_600000.html");
             phone.WaitFor("finished http://quote.zendelor.cn/quote.aspx?stockcode=600000&client=phone", from);
@@ -40,7 +31,7 @@ namespace ValtaZo.Tests
         public void BackKey_GoesBackInTheMainWebView()
         {
             using var backend = new Backend();
-            using var phone = LoggedIn(backend, Phone.GuestLogin, "finished http://zendelor.cn/bcA0A4127A5531.html");
+            using var phone = Phone.LoggedIn(backend, Phone.GuestLogin, "finished http://zendelor.cn/bcA0A4127A5531.html");
             phone.Do("go http://www.zendelor.cn/news/20261201.html");
             int news = phone.WaitFor("finished http://www.zendelor.cn/news/20261201.html");
             phone.Do("back");
@@ -51,7 +42,7 @@ namespace ValtaZo.Tests
         public void NxBrowsing_ReloadsNxLinks_QuotesInThirdView_GoesBack_Refreshes_Relogins()
         {
             using var backend = new Backend();
-            using var phone = LoggedIn(backend, Phone.Login("zhangsan", "pass1234"), "会员 zhangsan 的内线内容");
+            using var phone = Phone.LoggedIn(backend, Phone.Login("zhangsan", "pass1234"), "会员 zhangsan 的内线内容");
             phone.Do("tap 中财内线", "go http://vipdx1.market.example/vipnews.aspx?catid=1");
             int news = phone.WaitFor("[web 5] finished http://vipdx1.market.example/vipnews.aspx?catid=1&tm=");
             phone.WaitFor("内线 \\/vipnews.aspx", news);
@@ -70,7 +61,7 @@ namespace ValtaZo.Tests
         public void SettingsSheet_SavesRefreshTimeAndRing_PlaysThem_ShowsService_Relogins()
         {
             using var backend = new Backend();
-            using var phone = LoggedIn(backend, Phone.Login("zhangsan", "pass1234"), "会员 zhangsan 的内线内容");
+            using var phone = Phone.LoggedIn(backend, Phone.Login("zhangsan", "pass1234"), "会员 zhangsan 的内线内容");
             phone.Do("tap settingBtn.png", "answer 设置内线自动刷新时间");
             phone.WaitFor("[sheet] 选择内线更新时间 {一分钟 | 五分钟 | 十分钟√ | 不自动刷新 | 取消}");
             phone.Do("answer 五分钟", "tap settingBtn.png", "answer 设置消息接收响铃震动", "answer 接收消息(震动)");
@@ -92,7 +83,7 @@ namespace ValtaZo.Tests
         public void SleepAndResume_AskTheNxScrollTop_AndTheAppGoesOn()
         {
             using var backend = new Backend();
-            using var phone = LoggedIn(backend, Phone.Login("zhangsan", "pass1234"), "会员 zhangsan 的内线内容");
+            using var phone = Phone.LoggedIn(backend, Phone.Login("zhangsan", "pass1234"), "会员 zhangsan 的内线内容");
             phone.Do("sleep");
             phone.WaitFor("[web 5] js  window.location.href= 'winform:cfinxweb:getvalue:scrolltop:'");
             phone.Do("resume", "tap 中财内线", "go winform:refresh");

@@ -15,10 +15,7 @@ namespace ValtaZo.Tests
         public void NxMessages_NotifyAndShowInLabelAndCenter_NewLineOnTimer_CloseMarksRead()
         {
             using var backend = new Backend();
-            using var phone = new Phone(backend);
-            phone.WaitFor("[web 3] finished about:blank");
-            phone.Do(Phone.Login("zhangsan", "pass1234"));
-            phone.WaitFor("[notification 1] 内线消息:09:30:00 早盘内线提示：银行板块走强");
+            using var phone = Phone.LoggedIn(backend, Phone.Login("zhangsan", "pass1234"), "[notification 1] 内线消息:09:30:00 早盘内线提示：银行板块走强");
             backend.Append("nxmessages.txt", "202612030002|2026-12-03 14:05:00|a0a1|2|午后内线提示：券商异动");
             Thread.Sleep(4000);
             var main = phone.Screen();
@@ -39,10 +36,7 @@ namespace ValtaZo.Tests
         public void TappedNxNotification_AlertsAndMarksRead()
         {
             using var backend = new Backend();
-            using var phone = new Phone(backend);
-            phone.WaitFor("[web 3] finished about:blank");
-            phone.Do(Phone.Login("zhangsan", "pass1234"));
-            phone.WaitFor("[notification 1]");
+            using var phone = Phone.LoggedIn(backend, Phone.Login("zhangsan", "pass1234"), "[notification 1]");
             phone.Do("notification 1");
             phone.WaitFor("[alert] 内线消息: 09:30:00 早盘内线提示：银行板块走强 {确定}");
             phone.Do("answer 确定");
@@ -58,10 +52,7 @@ namespace ValtaZo.Tests
                 b.Append("pushmessages.txt", "202612020012|cfinews|7|2026-12-02 11:00:00|央行降准0.5个百分点");
                 b.Append("pushmessages.txt", "202612020013|redirect|http://www.news.example/special.html|2026-12-02 12:00:00|年度策略会");
             });
-            using var phone = new Phone(backend);
-            phone.WaitFor("[web 3] finished about:blank");
-            phone.Do(Phone.GuestLogin);
-            phone.WaitFor("[notification 13] 年度策略会");
+            using var phone = Phone.LoggedIn(backend, Phone.GuestLogin, "[notification 13] 年度策略会");
             phone.Do("notification 11");
             phone.WaitFor("[alert] 消息提示: 系统维护通知 {确定}");
             phone.Do("answer 确定", "notification 12");

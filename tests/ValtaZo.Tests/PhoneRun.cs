@@ -80,6 +80,19 @@ namespace ValtaZo.Tests
         public static string Login(string user, string pwd, bool remember = false) =>
             "go winform:<hqselect>0 </hqselect><nxselect>0</nxselect><username>" + user + "</username><pwd>" + pwd + "</pwd><ischeck>" + (remember ? "true" : "false") + "</ischeck>";
 
+        /// <summary>The line that shows the login form drawn.</summary>
+        public const string FormShown = "[web 3] finished about:blank";
+
+        /// <summary>A phone that has logged in with loginAction and shown waitFor.</summary>
+        public static Phone LoggedIn(Backend backend, string loginAction, string waitFor)
+        {
+            var phone = new Phone(backend);
+            phone.WaitFor(FormShown);
+            phone.Do(loginAction);
+            phone.WaitFor(waitFor);
+            return phone;
+        }
+
         public readonly string Home;
         readonly Process process;
         readonly List<string> lines = new List<string>();

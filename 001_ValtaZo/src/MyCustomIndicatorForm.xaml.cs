@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -13,6 +14,7 @@ namespace ValtaZo
         private Label textLabel;
         private ActivityIndicator Indicator;
         private StackLayout mainLayout;
+        private int lastCall;
         public IHudView()
         {            
             this.BackgroundColor = Color.Black;
@@ -44,10 +46,12 @@ namespace ValtaZo
         {
             // The change takes effect about 500 ms after the call. ContinueWith runs off the UI
             // thread, so the view updates are sent back to the main thread.
+            int call = Interlocked.Increment(ref lastCall);
             Task.Delay(500).ContinueWith(t =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    if (call != lastCall) return;
                     if (this.Parent != null)
                     {
                         // Puts the overlay above its siblings. If the parent is not an
@@ -72,11 +76,13 @@ namespace ValtaZo
 
         public void Dismiss()
         {
-            // Uses the same 500 ms delay as Show, so both calls take effect after equal waits.
+            // Uses the same 500 ms delay as Show; whichever of the two was called last takes effect.
+            int call = Interlocked.Increment(ref lastCall);
             Task.Delay(500).ContinueWith(t =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    if (call != lastCall) return;
                    
                     IsVisible = false;
                     mainLayout.IsVisible = false;

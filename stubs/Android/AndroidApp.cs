@@ -148,7 +148,11 @@ namespace Android.Content
 
         public ComponentName StartForegroundService(Intent service) => StartService(service);
 
-        internal static void Stopped(Android.App.Service service) { lock (running) running.Remove(service.GetType()); }
+        internal static void Stopped(Android.App.Service service)
+        {
+            lock (running) running.Remove(service.GetType());
+            StandIn.Device.Print("service", "stop " + Android.App.Service.JavaName(service.GetType()));
+        }
 
         public static IEnumerable<Type> AppTypes() =>
             AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(a =>

@@ -133,6 +133,7 @@ class Program
                     StandInDevice.Print("screen", "web " + web.Number + " link " + WebUtility.HtmlDecode(m.Groups[1].Value));
             }
         }
+        StandInDevice.Print("screen", "end");
     }
 
     static void Tap(string text)

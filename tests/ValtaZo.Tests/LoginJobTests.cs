@@ -30,7 +30,7 @@ namespace ValtaZo.Tests
             phone.WaitFor("[alert] 提示 发现新版本，是否升级？");
             phone.Do("answer 取消");
             phone.WaitFor(Phone.FormShown);
-            var screen = phone.Screen();
+            var screen = phone.Screen(Phone.Loaded);
             Assert.Contains(screen, l => l.Contains("0:内线甲"));
             Assert.DoesNotContain(screen, l => l.Contains("registeredBtn"));
         }
@@ -46,7 +46,7 @@ namespace ValtaZo.Tests
                 phone.WaitFor("[alert] 提示 网络连接异常，请检测网络是否畅通！");
                 phone.Do("answer 确定");
                 phone.WaitFor(Phone.FormShown);
-                Assert.Contains(phone.Screen(), l => l.Contains("2:中国网通1"));
+                Assert.Contains(phone.Screen(Phone.Loaded), l => l.Contains("2:中国网通1"));
             }
             using (var online = new Phone(backend, home))
                 online.WaitFor(Phone.FormShown);
@@ -54,7 +54,7 @@ namespace ValtaZo.Tests
             offline.WaitFor("[alert] 提示 网络连接异常");
             offline.Do("answer 确定");
             offline.WaitFor(Phone.FormShown);
-            Assert.Contains(offline.Screen(), l => l.Contains("0:内线甲"));
+            Assert.Contains(offline.Screen(Phone.Loaded), l => l.Contains("0:内线甲"));
         }
 
         [Fact]
@@ -66,7 +66,7 @@ namespace ValtaZo.Tests
             phone.Do(Phone.GuestLogin);
             int main = phone.WaitFor("[page] MainContentPage");
             phone.WaitFor("finished http://zendelor.cn/bcA0A4127A5531.html", main);
-            Assert.DoesNotContain(phone.Screen(), l => l.Contains("中财内线"));
+            Assert.DoesNotContain(phone.Screen(Phone.Loaded), l => l.Contains("中财内线"));
         }
 
         [Fact]
@@ -79,7 +79,7 @@ namespace ValtaZo.Tests
             phone.WaitFor("load POST http://ylwebdx1.market.example:4080/ylhttp/xlogin.aspx");
             int main = phone.WaitFor("[page] MainContentPage");
             phone.WaitFor("会员 zhangsan 的内线内容", main);
-            Assert.Contains(phone.Screen(), l => l.Contains("label 中财内线"));
+            Assert.Contains(phone.Screen(Phone.Loaded), l => l.Contains("label 中财内线"));
             Assert.Equal(0, phone.Count("[alert]"));
         }
 
@@ -124,7 +124,7 @@ namespace ValtaZo.Tests
             }
             using var again = new Phone(backend, home);
             again.WaitFor(Phone.FormShown);
-            var screen = again.Screen();
+            var screen = again.Screen(Phone.Loaded);
             Assert.Contains(screen, l => l.EndsWith("input user_text=zhangsan"));
             Assert.Contains(screen, l => l.EndsWith("input pwd_text=pass1234"));
         }

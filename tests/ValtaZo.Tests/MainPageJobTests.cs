@@ -48,7 +48,7 @@ namespace ValtaZo.Tests
             phone.WaitFor("内线 \\/vipnews.aspx", news);
             phone.Do("go http://quote.zendelor.cn/quote_600036.html");
             int quote = phone.WaitFor("[web 6] finished http://quote.zendelor.cn/quote.aspx?stockcode=600036&client=phone", news);
-            Assert.Contains(phone.Screen(), l => l.Contains("web 6 text quote 行情 600036"));
+            Assert.Contains(phone.Screen(Phone.Loaded), l => l.Contains("web 6 text quote 行情 600036"));
             phone.Do("back", "back");
             int back = phone.WaitFor("[web 5] finished http://vipdx1.market.example/vip2008.aspx?tm=", quote);
             phone.Do("go winform:refresh");
@@ -74,7 +74,7 @@ namespace ValtaZo.Tests
             phone.Do("tap settingBtn.png", "answer 设置内线自动刷新时间");
             phone.WaitFor("{一分钟 | 五分钟√ | 十分钟 | 不自动刷新 | 取消}");
             phone.Do("answer 取消", "tap settingBtn.png", "answer 客户服务");
-            Assert.Contains(phone.Screen(), l => l.EndsWith("label 版本号：5.4"));
+            phone.Screen(Phone.Showing("label 版本号：5.4"));
             phone.Do("tap 确定", "tap settingBtn.png", "answer 重新登陆");
             phone.WaitFor("[page] 用户登录", 1);
         }

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Threading;
 using Xunit;
 
 namespace ValtaZo.Tests
@@ -8,24 +7,21 @@ namespace ValtaZo.Tests
     public class MessageJobTests
     {
         const string Blue = "(#FF0000FF)", Black = "(#FF000000)";
-        // The envelope blinks each second while there is news: one of two taps a second apart finds it.
-        static readonly string[] OpenNewsCenter = { "tap xinfeng.png", "wait 1.1", "tap xinfeng.png" };
 
         [Fact]
         public void NxMessages_NotifyAndShowInLabelAndCenter_NewLineOnTimer_CloseMarksRead()
         {
             using var backend = new Backend();
             using var phone = Phone.LoggedIn(backend, Phone.Login("zhangsan", "pass1234"), "[notification 1] 内线消息:09:30:00 早盘内线提示：银行板块走强");
-            backend.Append("nxmessages.txt", "202612030002|2026-12-03 14:05:00|a0a1|2|午后内线提示：券商异动");
-            Thread.Sleep(4000);
-            var main = phone.Screen();
-            Assert.True(main.Any(l => l.EndsWith("label 09:30:00 早盘内线提示：银行板块走强")), string.Join("\n", main));
-            phone.Do(OpenNewsCenter);
+            phone.Screen(Phone.Showing("label 09:30:00 早盘内线提示：银行板块走强"));
+            phone.Do("tap 09:30:00 早盘内线提示：银行板块走强");
             Assert.Contains(phone.Screen(), l => l.EndsWith("item 早盘内线提示：银行板块走强 | 2026-12-01 09:30:00 " + Blue));
             phone.Do("tap 关闭");
+            backend.Append("nxmessages.txt", "202612030002|2026-12-03 14:05:00|a0a1|2|午后内线提示：券商异动");
             phone.WaitFor("[notification 2] 内线消息:14:05:00 午后内线提示：券商异动", 0, 90);
-            Thread.Sleep(1000);
-            phone.Do(OpenNewsCenter);
+            // One unread message: the first was marked read on closing the center.
+            phone.Screen(Phone.Showing("label 14:05:00 午后内线提示：券商异动"));
+            phone.Do("tap 14:05:00 午后内线提示：券商异动");
             var center = phone.Screen();
             int read = center.FindIndex(l => l.EndsWith("item 早盘内线提示：银行板块走强 | 2026-12-01 09:30:00 " + Black));
             int unread = center.FindIndex(l => l.EndsWith("item 午后内线提示：券商异动 | 2026-12-03 14:05:00 " + Blue));
@@ -40,7 +36,8 @@ namespace ValtaZo.Tests
             phone.Do("notification 1");
             phone.WaitFor("[alert] 内线消息: 09:30:00 早盘内线提示：银行板块走强 {确定}");
             phone.Do("answer 确定");
-            phone.Do(OpenNewsCenter);
+            phone.Screen(Phone.Showing("label 点击查看消息列表！"));
+            phone.Do("tap 点击查看消息列表！");
             Assert.Contains(phone.Screen(), l => l.EndsWith("item 早盘内线提示：银行板块走强 | 2026-12-01 09:30:00 " + Black));
         }
 
@@ -80,8 +77,8 @@ namespace ValtaZo.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend);
-            phone.WaitFor("[service] start ValtaZo.Droid.ylHybridCheckPushService");
-            Thread.Sleep(2000);
+            int check = phone.WaitFor("[service] start ValtaZo.Droid.ylHybridCheckPushService");
+            phone.WaitFor("[service] stop ValtaZo.Droid.ylHybridCheckPushService", check);
             Assert.Equal(1, phone.Count("[service] start com.cfiir.ylhybridpushservice"));
         }
     }

@@ -140,16 +140,29 @@ namespace ValtaZo.Tests
             return -1;
         }
 
-        /// <summary>Takes a screen of the top page and gives its lines.</summary>
-        public List<string> Screen()
+        /// <summary>Takes screens of the top page until one shows what shows holds (the first, if it
+        /// is null) and gives its lines; fails after the wait.</summary>
+        public List<string> Screen(Func<List<string>, bool> shows = null, int seconds = 40)
         {
-            int from = Lines.Count;
-            Do("screen");
-            int at = WaitFor("[screen] page ", from);
-            Do("wait 0.5");
-            Thread.Sleep(800);
-            return Lines.Skip(at).TakeWhile(l => l.StartsWith("[screen]")).ToList();
+            var until = DateTime.Now.AddSeconds(seconds);
+            while (true)
+            {
+                int from = Lines.Count;
+                Do("screen");
+                int at = WaitFor("[screen] page ", from);
+                int end = WaitFor("[screen] end", at);
+                var screen = Lines.Skip(at).Take(end - at).Where(l => l.StartsWith("[screen]")).ToList();
+                if (shows == null || shows(screen)) return screen;
+                if (DateTime.Now > until) Assert.Fail("no screen showed the state; the last:\n" + string.Join("\n", screen));
+                Thread.Sleep(200);
+            }
         }
+
+        /// <summary>A screen with no loading overlay's label on it.</summary>
+        public static bool Loaded(List<string> screen) => !screen.Any(l => l.Contains("] label 正在"));
+
+        /// <summary>A test of a screen: one of its lines ends with text.</summary>
+        public static Func<List<string>, bool> Showing(string text) => screen => screen.Any(l => l.EndsWith(text));
 
         public int Count(string text) => Lines.Count(l => l.Contains(text));
 

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Threading;
 using Xamarin.Forms;
 using Xunit;
 
@@ -19,6 +21,7 @@ namespace ValtaZo.Tests
             Directory.CreateDirectory(Documents);
             typeof(ValtaZo.Droid.MainActivity).Assembly.GetTypes();
             Forms.Init(Android.App.Application.Context, null);
+            new Thread(StandIn.Device.RunMainLoop) { IsBackground = true }.Start();
         }
         public static void Init() { }
     }
@@ -73,6 +76,21 @@ namespace ValtaZo.Tests
             var back = (AppInfoState)GlobleConfig.JsonToObject(GlobleConfig.ObjectToJson(state), new AppInfoState());
             Assert.Equal((state.SaveTime, "zhangsan", "http://sj.zendelor.cn/", 120.5, CustomViewState.CFINX), (back.SaveTime.ToUniversalTime(), back.SaveUserName, back.ZENDELORWebUrlString, back.CFINXWebScrollTop, back.CurViewState));
             Assert.Equal(state.CFINXHistoryUrlList, back.CFINXHistoryUrlList);
+        }
+    }
+
+    public class HudViewRuleTests
+    {
+        public HudViewRuleTests() { App.Init(); }
+
+        [Fact]
+        public void ShowThenDismiss_AtOnce_LeavesTheOverlayHidden()
+        {
+            var huds = Enumerable.Range(0, 100).Select(_ => new IHudView()).ToList();
+            foreach (var hud in huds) { hud.Show("正在加载..."); hud.Dismiss(); }
+            var until = DateTime.Now.AddSeconds(20);
+            while (huds.Any(h => h.IsVisible) && DateTime.Now < until) Thread.Sleep(50);
+            Assert.DoesNotContain(huds, h => h.IsVisible);
         }
     }
 

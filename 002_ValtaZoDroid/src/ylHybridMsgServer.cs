@@ -15,6 +15,8 @@ namespace ValtaZo.Droid
         public const string PushServerAction = "com.cfiir.service.pushmessageservice";
 
         public static readonly string CHANNEL_ID = "cficn_notification";
+        //以前台服务重启时的常驻通知Id
+        public const int ForegroundNotifyId = int.MaxValue;
 
         public MessageThread messageThread;
         public NotificationManager messageNotificationManager;
@@ -29,6 +31,12 @@ namespace ValtaZo.Droid
         {
             //实例化通知栏
             messageNotificationManager = (NotificationManager)GetSystemService(Context.NotificationService);
+            //由OnDestroy以前台服务重启时，须调用StartForeground，否则Android 8及以上几秒后结束应用
+            if (intent != null && intent.GetBooleanExtra("foreground", false))
+            {
+                StartForeground(ForegroundNotifyId, new Android.Support.V4.App.NotificationCompat.Builder(this, CHANNEL_ID)
+                    .SetSmallIcon(Resource.Drawable.cficnLogo).SetContentTitle("行情资讯").SetContentText("消息推送服务运行中").Build());
+            }
             //开启线程
             messageThread = new MessageThread(this);
             messageThread.NotifyMessage += messageThread_NotifyMessage;
@@ -47,6 +55,7 @@ namespace ValtaZo.Droid
                 messageThread = null;
             }
             Intent localIntent = new Intent(this, typeof(ylHybridMsgServer));
+            localIntent.PutExtra("foreground", true);
             //启动自己
             StartForegroundService(localIntent);
         }

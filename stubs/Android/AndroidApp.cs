@@ -41,6 +41,9 @@ namespace Android.Content
         public Intent SetPackage(string packageName) { Package = packageName; return this; }
         public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public Intent PutExtras(Bundle extras) { Extras = extras; return this; }
+        readonly Dictionary<string, bool> flags = new Dictionary<string, bool>();
+        public Intent PutExtra(string name, bool value) { flags[name] = value; return this; }
+        public bool GetBooleanExtra(string name, bool defaultValue) => flags.TryGetValue(name, out var v) ? v : defaultValue;
     }
 
     public interface ISharedPreferencesEditor
@@ -126,7 +129,12 @@ namespace Android.Content
         public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => new SharedPreferences(name);
 
         /// <summary>Finds the app's [Service] class by the intent's class or action, and starts it.</summary>
-        public ComponentName StartService(Intent service)
+        public ComponentName StartService(Intent service) => Start(service, false);
+
+        /// <summary>From API 26 the started service must call StartForeground within 5 s, or the app is stopped.</summary>
+        public ComponentName StartForegroundService(Intent service) => Start(service, (int)Build.VERSION.SdkInt >= 26);
+
+        ComponentName Start(Intent service, bool foreground)
         {
             Type type = service.ComponentType ?? AppTypes().FirstOrDefault(t =>
                 t.GetCustomAttributes<Android.App.IntentFilterAttribute>().Any(f => f.Actions.Contains(service.Action)));
@@ -142,11 +150,19 @@ namespace Android.Content
                 }
             }
             StandIn.Device.Print("service", "start " + Android.App.Service.JavaName(type));
+            if (foreground) instance.RequireForeground();
             instance.OnStartCommand(service, 0, Interlocked.Increment(ref startId));
             return new ComponentName(PackageName, Android.App.Service.JavaName(type));
         }
 
-        public ComponentName StartForegroundService(Intent service) => StartService(service);
+        /// <summary>The system destroys a running service (as it does when memory runs low).</summary>
+        public static void DestroyService(string javaName)
+        {
+            Android.App.Service service;
+            lock (running) service = running.Values.FirstOrDefault(s => Android.App.Service.JavaName(s.GetType()) == javaName);
+            if (service == null) StandIn.Device.Print("error", "no running service " + javaName);
+            else service.StopSelf();
+        }
 
         internal static void Stopped(Android.App.Service service)
         {
@@ -257,6 +273,19 @@ namespace Android.App
         public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
         public virtual void OnDestroy() { }
         public void StopSelf() { Context.Stopped(this); OnDestroy(); }
+        bool foreground;
+        Timer deadline;
+        public void StartForeground(int id, Notification notification)
+        {
+            foreground = true;
+            StandIn.Device.Print("service", "foreground " + JavaName(GetType()) + " " + notification.Title + " | " + notification.Text);
+        }
+        internal void RequireForeground() => deadline = new Timer(_ =>
+        {
+            if (foreground) return;
+            StandIn.Device.Print("error", "RemoteServiceException: Context.startForegroundService() did not then call Service.startForeground()");
+            StandIn.Device.Quit();
+        }, null, 5000, Timeout.Infinite);
         public static string JavaName(Type type) => type.GetCustomAttribute<ServiceAttribute>()?.Name ?? type.FullName;
     }
 

@@ -1,7 +1,7 @@
 // Stand-in for the phone: starts the app's MainLauncher activity, prints what the phone shows on
 // tagged lines and takes the user's actions from standard input, one a line:
 // screen, tap TEXT, go URL, answer TEXT, back, notification ID, sleep, resume,
-// network on|off, wait SECONDS, quit.
+// network on|off, destroy SERVICE, wait SECONDS, quit.
 using System;
 using System.IO;
 using System.Linq;
@@ -77,6 +77,7 @@ class Program
                 }
                 n.ContentIntent.Send();
                 break;
+            case "destroy": Android.Content.Context.DestroyService(arg); break;
             case "sleep": Xamarin.Forms.Application.Current.SendSleep(); break;
             case "resume": Xamarin.Forms.Application.Current.SendResume(); break;
             case "network":

@@ -81,5 +81,16 @@ namespace ValtaZo.Tests
             phone.WaitFor("[service] stop ValtaZo.Droid.ylHybridCheckPushService", check);
             Assert.Equal(1, phone.Count("[service] start com.cfiir.ylhybridpushservice"));
         }
+
+        [Fact]
+        public void PushService_DestroyedBySystem_RestartsItselfInTheForeground()
+        {
+            using var backend = new Backend();
+            using var phone = new Phone(backend);
+            phone.WaitFor("[service] start com.cfiir.ylhybridpushservice");
+            phone.Do("destroy com.cfiir.ylhybridpushservice");
+            int stop = phone.WaitFor("[service] stop com.cfiir.ylhybridpushservice");
+            phone.WaitFor("[service] foreground com.cfiir.ylhybridpushservice", stop);
+        }
     }
 }

@@ -92,9 +92,10 @@ namespace ValtaZo.Droid
                 req.CookieContainer = new CookieContainer();
                 req.ContentType = "application/x-www-form-urlencoded";
                 req.Method = "POST";
-                // Replays the login session cookies against the same URL; a malformed cookieStr
-                // throws and yields the empty string.
-                req.CookieContainer.SetCookies(new Uri(url), cookieStr);
+                // Replays the login session cookies against the same URL. cookieStr is a Cookie
+                // header ("a=1; b=2") and SetCookies reads Set-Cookie syntax, which parts cookies by
+                // commas; a malformed cookieStr throws and yields the empty string.
+                req.CookieContainer.SetCookies(new Uri(url), cookieStr.Replace(';', ','));
                 req.ServicePoint.ConnectionLimit = Int32.MaxValue;
                 req.Timeout = 10000;
                 req.ReadWriteTimeout = 10000;

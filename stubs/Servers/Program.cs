@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;
 
 var app = WebApplication.CreateBuilder(args).Build();
 string dataDir = app.Configuration["data"] ?? Path.Combine(Directory.GetCurrentDirectory(), "data");
-var sessions = new ConcurrentDictionary<string, (string Name, string NetKey, string UserId)>();
+var sessions = new ConcurrentDictionary<string, (string Name, string NetKey, string UserId, string Auth)>();
 
 string[] Lines(string file) => File.ReadAllLines(Path.Combine(dataDir, file), Encoding.UTF8)
     .Where(l => l.Trim() != "" && !l.StartsWith("#")).ToArray();
@@ -65,8 +65,10 @@ string HqLogin(IFormCollection form)
 
 string NxLogin(HttpContext context, IFormCollection form)
 {
-    string sessionId = Convert.ToHexString(RandomNumberGenerator.GetBytes(12));
+    // A session cookie and a forms-auth cookie: the NX pages and messages need both.
+    string sessionId = Convert.ToHexString(RandomNumberGenerator.GetBytes(12)), auth = Convert.ToHexString(RandomNumberGenerator.GetBytes(12));
     context.Response.Cookies.Append("ASP.NET_SessionId", sessionId, new CookieOptions { Path = "/" });
+    context.Response.Cookies.Append(".ASPXAUTH", auth, new CookieOptions { Path = "/" });
     var user = User(form?["txuserid"].ToString() ?? "");
     string message = user == null ? "用户不存在，" : !PasswordRight(user, form["txpassword"]) ? "密码错误，" : null;
     string netKey = "", userId = "";
@@ -74,7 +76,7 @@ string NxLogin(HttpContext context, IFormCollection form)
     {
         netKey = Convert.ToHexString(RandomNumberGenerator.GetBytes(6));
         userId = user[2];
-        sessions[sessionId] = (user[0], netKey, userId);
+        sessions[sessionId] = (user[0], netKey, userId, auth);
     }
     return Page("nx login", "<div id=\"divnetkey\">" + netKey + "</div><div id=\"divuserid\">" + userId + "</div><div id=\"divmsg\">" + (message ?? "") + "</div>");
 }
@@ -82,7 +84,7 @@ string NxLogin(HttpContext context, IFormCollection form)
 string NxPage(HttpContext context, string host, string path)
 {
     bool known = sessions.TryGetValue(context.Request.Cookies["ASP.NET_SessionId"] ?? "", out var session)
-        && context.Request.Headers["netkey"] == session.NetKey;
+        && context.Request.Cookies[".ASPXAUTH"] == session.Auth && context.Request.Headers["netkey"] == session.NetKey;
     if (path == "/messageget.aspx")
     {
         long.TryParse(context.Request.Query["lastmsgid"], out long last);

@@ -12,6 +12,7 @@ namespace ValtaZo.Tests
         public void NxMessages_NotifyAndShowInLabelAndCenter_NewLineOnTimer_CloseMarksRead()
         {
             using var backend = new Backend();
+            // The NX login sets two cookies; the message requests must send both back.
             using var phone = Phone.LoggedIn(backend, Phone.Login("zhangsan", "pass1234"), "[notification 1] 内线消息:09:30:00 早盘内线提示：银行板块走强");
             phone.Screen(Phone.Showing("label 09:30:00 早盘内线提示：银行板块走强"));
             phone.Do("tap 09:30:00 早盘内线提示：银行板块走强");

@@ -37,10 +37,13 @@ namespace ValtaZo.Droid
                 StartForeground(ForegroundNotifyId, new Android.Support.V4.App.NotificationCompat.Builder(this, CHANNEL_ID)
                     .SetSmallIcon(Resource.Drawable.cficnLogo).SetContentTitle("行情资讯").SetContentText("消息推送服务运行中").Build());
             }
-            //开启线程
-            messageThread = new MessageThread(this);
-            messageThread.NotifyMessage += messageThread_NotifyMessage;
-            messageThread.Start();
+            //开启线程，服务运行中再次启动时沿用已开启的线程
+            if (messageThread == null)
+            {
+                messageThread = new MessageThread(this);
+                messageThread.NotifyMessage += messageThread_NotifyMessage;
+                messageThread.Start();
+            }
             base.OnStartCommand(intent, flags, startId);
             return StartCommandResult.Sticky;
         }

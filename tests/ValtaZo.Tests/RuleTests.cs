@@ -171,5 +171,16 @@ namespace ValtaZo.Tests
             var one = ValtaZo.Droid.ylHybridMsgConfig.GetMessageWithMessagaid("msg.news.example:4080/ylhttp", "sn", psw, "sn", "202612020012", "5.4");
             Assert.Equal("7", Assert.Single(one).showpara);
         }
+
+        [Fact]
+        public void PushService_StartedAgainWhileRunning_KeepsItsOneMessageThread()
+        {
+            var service = new ValtaZo.Droid.ylHybridMsgServer();
+            var intent = new Android.Content.Intent(ValtaZo.Droid.ylHybridMsgServer.PushServerAction);
+            service.OnStartCommand(intent, 0, 1);
+            var thread = service.messageThread;
+            service.OnStartCommand(intent, 0, 2);
+            Assert.Same(thread, service.messageThread);
+        }
     }
 }

@@ -8,6 +8,7 @@ using Android.Views;
 using Android.Widget;
 using Java.Lang;
 using System.Text;
+using System.Net;
 
 namespace ValtaZo.Droid
 {
@@ -89,7 +90,7 @@ namespace ValtaZo.Droid
         {
             List<ylHybridMessage> msgList = new List<ylHybridMessage>();
             string Url = string.Format("http://{0}/ylmessage.aspx?uid=ph-a{1}&psw={2}&msn={3}&msgid={4}&ver={5}",
-                    serverAddress, userName, userPwd, msn, msgid ,appVersion);
+                    serverAddress, WebUtility.UrlEncode(userName), WebUtility.UrlEncode(userPwd), WebUtility.UrlEncode(msn), WebUtility.UrlEncode(msgid), WebUtility.UrlEncode(appVersion));
             string msg = string.Empty;
             ylHybridServerClient downClient = new ylHybridServerClient();
             downClient.TimeOut = 10000;//设置超时时间
@@ -136,7 +137,7 @@ namespace ValtaZo.Droid
         {
             List<ylHybridMessage> msgList = new List<ylHybridMessage>();
             string Url = string.Format("http://{0}/ylmessage.aspx?uid=ph-a{1}&psw={2}&msn={3}&lastmsgid={4}&ver={5}",
-                    serverAddress, userName, userPwd, msn, lastMsgid,appVersion);
+                    serverAddress, WebUtility.UrlEncode(userName), WebUtility.UrlEncode(userPwd), WebUtility.UrlEncode(msn), WebUtility.UrlEncode(lastMsgid), WebUtility.UrlEncode(appVersion));
             string msg = string.Empty;
             ylHybridServerClient downClient = new ylHybridServerClient();
             downClient.TimeOut = 10000;//设置超时时间
@@ -182,7 +183,7 @@ namespace ValtaZo.Droid
         {
             string lastmsgid = string.Empty;
             string Url = string.Format("http://{0}/ylmessage.aspx?uid=ph-a{1}&psw={2}&msn={3}&getlastmessageid=true",
-                                serverAddress, userName, userPwd, msn);
+                                serverAddress, WebUtility.UrlEncode(userName), WebUtility.UrlEncode(userPwd), WebUtility.UrlEncode(msn));
             string msg = string.Empty;
             ylHybridServerClient downClient = new ylHybridServerClient();
             downClient.TimeOut = 2000;//设置超时时间

@@ -61,14 +61,24 @@ namespace ValtaZo.Droid
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
         }
 
+        protected override void OnDestroy()
+        {
+            AppDomain.CurrentDomain.UnhandledException -= CurrentDomain_UnhandledException;
+            base.OnDestroy();
+        }
+
         /// <summary>
-        /// This only shows the error text; it does not keep the process from ending.
+        /// This only shows the error text; it does not keep the process from ending. The exception
+        /// may come on any thread, and a Toast is made on the UI thread.
         /// </summary>
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            Toast toast = Toast.MakeText(this, e.ExceptionObject.ToString(), ToastLength.Long);
-            toast.SetGravity(GravityFlags.Center, 0, 0);
-            toast.Show();
+            RunOnUiThread(() =>
+            {
+                Toast toast = Toast.MakeText(this, e.ExceptionObject.ToString(), ToastLength.Long);
+                toast.SetGravity(GravityFlags.Center, 0, 0);
+                toast.Show();
+            });
         }
 
         public override bool OnKeyDown([GeneratedEnum] Keycode keyCode, KeyEvent e)

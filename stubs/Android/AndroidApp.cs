@@ -257,6 +257,8 @@ namespace Android.App
         public Android.Views.Window Window { get; } = new Android.Views.Window();
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnNewIntent(Intent intent) { }
+        protected virtual void OnDestroy() { }
+        public void RunOnUiThread(Action action) => StandIn.Device.Post(action);
         public virtual bool OnKeyDown([Android.Runtime.GeneratedEnum] Android.Views.Keycode keyCode, Android.Views.KeyEvent e) => false;
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Android.Content.PM.Permission[] grantResults) { }
         public void StartActivity(Intent intent) => StandIn.Device.Print("intent", intent.Action + " " + intent.Data);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using System.Text.RegularExpressions;
 using Xamarin.Essentials;
@@ -462,7 +463,8 @@ namespace ValtaZo
 
             if (GlobleConfig.CurUserInfo.IsShowNx)
             {
-                CheckNxMessagaFunction();
+                //消息请求在后台线程执行，不阻塞界面
+                Task.Run(() => CheckNxMessagaFunction());
             }
 
             zendelorNxWeb.MySetSupportZoonFun(true);
@@ -1306,7 +1308,7 @@ namespace ValtaZo
 
                     }
                 }
-                CheckNxMessagaFunction();
+                Task.Run(() => CheckNxMessagaFunction());
             }
         }
 

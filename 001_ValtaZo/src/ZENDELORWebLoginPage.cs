@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Text;
+using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -733,7 +734,8 @@ namespace ValtaZo
                 "&txpassword=" + GlobleConfig.CurUserInfo.UserLoginPwd +
                 "&softtype=" + GlobleConfig.CurUserInfo.Softtype;
 
-            string dataResult = DependencyService.Get<INxLoginHelper>().LoginNx(nxServerCmdStr, MyDevLoginList, dataPama);
+            //登陆请求在后台线程执行，不阻塞界面
+            string dataResult = await Task.Run(() => DependencyService.Get<INxLoginHelper>().LoginNx(nxServerCmdStr, MyDevLoginList, dataPama));
 
 
             bool isToLogin = true;

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading;
 using Xunit;
@@ -81,6 +82,22 @@ namespace ValtaZo.Tests
             phone.WaitFor("会员 zhangsan 的内线内容", main);
             Assert.Contains(phone.Screen(Phone.Loaded), l => l.Contains("label 中财内线"));
             Assert.Equal(0, phone.Count("[alert]"));
+        }
+
+        [Fact]
+        public void MemberLogin_PhoneAnswersWhileTheNxServerIsSlow()
+        {
+            using var backend = new Backend();
+            using var proxy = new HoldingProxy(backend, "POST http://vipdx1.market.example/xlogin.aspx");
+            using var phone = new Phone(backend);
+            phone.WaitFor(Phone.FormShown);
+            phone.Do(Phone.Login("zhangsan", "pass1234"));
+            Assert.True(proxy.Held.Wait(TimeSpan.FromSeconds(40)));
+            phone.Screen();
+            // Answered while the NX login waits, before its 10 s time-out could end it in an alert.
+            Assert.Equal(0, phone.Count("[alert]"));
+            proxy.Release.Set();
+            phone.WaitFor("会员 zhangsan 的内线内容");
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Xunit;
 
@@ -27,6 +28,20 @@ namespace ValtaZo.Tests
             int read = center.FindIndex(l => l.EndsWith("item 早盘内线提示：银行板块走强 | 2026-12-01 09:30:00 " + Black));
             int unread = center.FindIndex(l => l.EndsWith("item 午后内线提示：券商异动 | 2026-12-03 14:05:00 " + Blue));
             Assert.True(unread >= 0 && read > unread, string.Join("\n", center));
+        }
+
+        [Fact]
+        public void NxMessages_PhoneAnswersWhileTheMessageServerIsSlow()
+        {
+            using var backend = new Backend();
+            using var proxy = new HoldingProxy(backend, "POST http://vipdx1.market.example/messageget.aspx");
+            using var phone = Phone.LoggedIn(backend, Phone.Login("zhangsan", "pass1234"), "[page] MainContentPage");
+            Assert.True(proxy.Held.Wait(TimeSpan.FromSeconds(40)));
+            phone.Screen();
+            proxy.Release.Set();
+            // The held fetch brings the message. A frozen phone answers the screen only after the
+            // fetch's 10 s time-out, and the next fetch comes with the NX timer a minute later.
+            phone.WaitFor("[notification 1]", 0, 30);
         }
 
         [Fact]

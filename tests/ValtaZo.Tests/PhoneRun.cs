@@ -5,7 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace ValtaZo.Tests
@@ -35,6 +37,8 @@ namespace ValtaZo.Tests
     {
         public readonly string Data = Built.TempDir();
         public readonly int Port;
+        /// <summary>The port the phone's http_proxy names: Port, unless a HoldingProxy stands between.</summary>
+        public int ProxyPort;
         readonly Process process;
 
         public Backend(Action<Backend> prepare = null)
@@ -44,7 +48,7 @@ namespace ValtaZo.Tests
             prepare?.Invoke(this);
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            ProxyPort = Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
             foreach (var a in new[] { Built.Dll("Servers"), "--urls", "http://127.0.0.1:" + Port, "--data", Data }) start.ArgumentList.Add(a);
@@ -71,6 +75,45 @@ namespace ValtaZo.Tests
         {
             try { process.Kill(true); } catch (InvalidOperationException) { }
         }
+    }
+
+    /// <summary>Passes the phone's requests to the backend, holding one that holds the text hold until Release.</summary>
+    sealed class HoldingProxy : IDisposable
+    {
+        readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        public readonly ManualResetEventSlim Held = new ManualResetEventSlim(), Release = new ManualResetEventSlim();
+
+        public HoldingProxy(Backend backend, string hold)
+        {
+            listener.Start();
+            backend.ProxyPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var phone = await listener.AcceptTcpClientAsync();
+                    _ = Task.Run(async () =>
+                    {
+                        using (phone)
+                        using (var server = new TcpClient("127.0.0.1", backend.Port))
+                        {
+                            var fromPhone = phone.GetStream();
+                            var fromServer = server.GetStream();
+                            _ = fromServer.CopyToAsync(fromPhone);
+                            var buffer = new byte[65536];
+                            int n;
+                            while ((n = await fromPhone.ReadAsync(buffer)) > 0)
+                            {
+                                if (Encoding.ASCII.GetString(buffer, 0, n).Contains(hold)) { Held.Set(); Release.Wait(TimeSpan.FromSeconds(60)); }
+                                await fromServer.WriteAsync(buffer.AsMemory(0, n));
+                            }
+                        }
+                    });
+                }
+            });
+        }
+
+        public void Dispose() { Release.Set(); listener.Stop(); }
     }
 
     /// <summary>The app started by the device stand-in, as the README's start command runs it.</summary>
@@ -103,7 +146,7 @@ namespace ValtaZo.Tests
             var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
             start.ArgumentList.Add(Built.Dll("AndroidDevice"));
             start.Environment["HOME"] = Home;
-            start.Environment["http_proxy"] = "http://127.0.0.1:" + backend.Port;
+            start.Environment["http_proxy"] = "http://127.0.0.1:" + backend.ProxyPort;
             process = Process.Start(start);
             process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
             process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (lines) lines.Add("[stderr] " + e.Data); };

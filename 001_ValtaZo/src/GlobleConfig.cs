@@ -167,9 +167,9 @@ namespace ValtaZo
         /// <returns></returns>
         public static string GetUrlHashParam(string url, string name)
         {
-            // Returns the value of the first name=value match, up to the next & or the end of the
-            // string, or "" if there is none.
-            Match m = Regex.Match(url, @"(?:^|/?|&)" + name + @"=([^&]*)(?:&|$)");
+            // Returns the value of the first name=value match that starts the string or follows ?,
+            // # or &, up to the next & or the end of the string, or "" if there is none.
+            Match m = Regex.Match(url, @"(?:^|\?|#|&)" + name + @"=([^&]*)(?:&|$)");
             if (m.Success)
             {
                 return m.Groups[1].Value;

@@ -455,10 +455,13 @@ namespace ValtaZo
             }
             cficnWeb.InitialTimerFun();
             cficnWeb.SetTimerIntervalFun(1000);
+            //页面每次出现都会执行此方法，先移除再订阅，避免重复订阅
+            cficnWeb.TimerElapsedEvent -= cficnWeb_TimerElapsedEvent;
             cficnWeb.TimerElapsedEvent += cficnWeb_TimerElapsedEvent;
 
             zendelorNxWeb.InitialTimerFun();
             zendelorNxWeb.SetTimerIntervalFun(60000);
+            zendelorNxWeb.TimerElapsedEvent -= zendelorNxWeb_TimerElapsedEvent;
             zendelorNxWeb.TimerElapsedEvent += zendelorNxWeb_TimerElapsedEvent;
 
             if (GlobleConfig.CurUserInfo.IsShowNx)
@@ -1337,7 +1340,7 @@ namespace ValtaZo
                     }
                     var curMessageUrl = GlobleConfig.CurUserInfo.SelectNXServerAddress + "/messageget.aspx?lastmsgid=" + curLastMsgId;
                     var curNxMessageJsonstring = DependencyService.Get<INxLoginHelper>().GetNxMessagaList(curMessageUrl, headerData, GlobleConfig.CurUserInfo.NxLoginCookies);
-                    var NxMsgList = GlobleConfig.ReturnMessageListWithNxString(curNxMessageJsonstring.ToLower().Trim());
+                    var NxMsgList = GlobleConfig.ReturnMessageListWithNxString(curNxMessageJsonstring.Trim());
                     GlobleConfig.CurUserInfo.NxMessagaList = GlobleConfig.CurUserInfo.NxMessagaList.Concat(NxMsgList).ToList().Distinct(new ListComparer<ylHybridMessage>((p1, p2) => p1.messageid == p2.messageid)).ToList();
                     if (NxMsgList.Count > 0)
                     {
@@ -1557,7 +1560,7 @@ namespace ValtaZo
                     {
                         curSpanHtml = curSpanHtml.Replace("<span class=\"vipmenu_m\"><a href=\"http://vip.zendelor.cn/index.aspx?catid=A0A1A1728A1790&openwithie=true\" style=\"text:expression(target=\"_blank\")\" target=\"_blank\">续费\\加订</a></span>", "");
                     }
-                    curSpanHtml = curSpanHtml.Replace("\"", "\\\"").Replace("/", "\\/").Replace("\r", "\\r").Replace("\n", "\\n");
+                    curSpanHtml = curSpanHtml.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("/", "\\/").Replace("\r", "\\r").Replace("\n", "\\n");
                     innerHtmlJsFun = "document.getElementById(\"lbcontent\").innerHTML=\"" + curSpanHtml + "\";";
                     zendelorNxWeb.myEvalJavaScript(innerHtmlJsFun);
 

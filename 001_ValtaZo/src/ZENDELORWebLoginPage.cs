@@ -598,6 +598,11 @@ namespace ValtaZo
                         string strData = tempUserInfoData + pwdStr + hqIndexStr + nxIndexStr + isRemeberUserStr;
                         DependencyService.Get<ISaveAndLoad>().SaveText(GlobleConfig.UserConfigPath, strData);
                     }
+                    else
+                    {
+                        //不记住密码时清除以前保存的帐号
+                        DependencyService.Get<ISaveAndLoad>().SaveText(GlobleConfig.UserConfigPath, "");
+                    }
 
                     if (GlobleConfig.CurUserInfo.UserLoginName.ToLower().Trim() == "guest")
                     {

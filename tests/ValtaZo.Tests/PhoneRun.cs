@@ -77,7 +77,7 @@ namespace ValtaZo.Tests
         }
     }
 
-    /// <summary>Passes the phone's requests to the backend, holding one that holds the text hold until Release.</summary>
+    /// <summary>Passes the phone's requests to the backend; one whose text contains hold waits until Release is set.</summary>
     sealed class HoldingProxy : IDisposable
     {
         readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);

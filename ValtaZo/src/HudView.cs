@@ -9,13 +9,13 @@ namespace ValtaZo
     /// Semi-transparent loading overlay. The 0.7 opacity applies to the frame and everything in it,
     /// indicator and text included.
     /// </summary>
-    public class IHudView : Frame
+    public class HudView : Frame
     {
         private Label textLabel;
         private ActivityIndicator Indicator;
         private StackLayout mainLayout;
         private int lastCall;
-        public IHudView()
+        public HudView()
         {            
             this.BackgroundColor = Color.Black;
             this.Opacity = 0.7;  

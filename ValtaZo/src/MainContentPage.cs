@@ -133,7 +133,7 @@ namespace ValtaZo
            set;
         }
 
-        private IHudView hudView
+        private HudView hudView
         {
             get;
             set;
@@ -247,7 +247,7 @@ namespace ValtaZo
 
             zendelorOtherWeb = new MyWebBrowser();
            
-            hudView = new IHudView();
+            hudView = new HudView();
             hudView.Dismiss();
             AbsoluteLayout.SetLayoutBounds(hudView, new Rectangle(0.5, 0.7, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
             AbsoluteLayout.SetLayoutFlags(hudView, AbsoluteLayoutFlags.XProportional);

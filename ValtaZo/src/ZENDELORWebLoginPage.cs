@@ -14,7 +14,7 @@ namespace ValtaZo
         private MyWebBrowser ServerWebview { get; set; }
         private MyWebBrowser HqLoginWebview { get; set; }
 
-        private IHudView hudView;
+        private HudView hudView;
         private List<ServerAddressItem> NxServerList;
         private List<ServerAddressItem> HqServerList;
         public ZENDELORWebLoginPage()
@@ -69,7 +69,7 @@ namespace ValtaZo
             abLayout.RaiseChild(LoginWebView);
 
 
-            hudView = new IHudView();
+            hudView = new HudView();
             hudView.Dismiss();
             AbsoluteLayout.SetLayoutBounds(hudView, new Rectangle(0.5, 0.7, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
             AbsoluteLayout.SetLayoutFlags(hudView, AbsoluteLayoutFlags.PositionProportional);

@@ -86,7 +86,7 @@ namespace ValtaZo.Tests
         [Fact]
         public void ShowThenDismiss_AtOnce_LeavesTheOverlayHidden()
         {
-            var huds = Enumerable.Range(0, 100).Select(_ => new IHudView()).ToList();
+            var huds = Enumerable.Range(0, 100).Select(_ => new HudView()).ToList();
             foreach (var hud in huds) { hud.Show("正在加载..."); hud.Dismiss(); }
             var until = DateTime.Now.AddSeconds(20);
             while (huds.Any(h => h.IsVisible) && DateTime.Now < until) Thread.Sleep(50);

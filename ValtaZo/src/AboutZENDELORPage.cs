@@ -298,9 +298,9 @@ namespace ValtaZo
     public class ListComparer<T> : IEqualityComparer<T>
     {
         public EqualsComparer<T> equalsComparer;
-        public ListComparer(EqualsComparer<T> _euqlsComparer)
+        public ListComparer(EqualsComparer<T> equalsComparer)
         {
-            this.equalsComparer = _euqlsComparer;
+            this.equalsComparer = equalsComparer;
         }
         /// <summary>
         /// x and y come from the caller's list. The delegate decides equality by itself.
@@ -373,7 +373,7 @@ namespace ValtaZo
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            this.contentWebView.MySetSupportZoonFun(true);
+            this.contentWebView.MySetSupportZoomFun(true);
             if (this.PageType == "forgetpwd")
             {
                 this.contentWebView.myLoadUrl("https://dx.finportal.example/loginpage_sms.aspx");

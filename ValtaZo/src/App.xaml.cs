@@ -79,7 +79,7 @@ namespace ValtaZo
                     Page modalPage = RootNavigate.Navigation.ModalStack[RootNavigate.Navigation.ModalStack.Count - 1];
                     if (modalPage.GetType() == typeof(MainContentPage))
                     {
-                        (modalPage as MainContentPage).StatAllTimer();
+                        (modalPage as MainContentPage).StartAllTimer();
                     }
                 }
             }

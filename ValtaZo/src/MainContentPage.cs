@@ -470,8 +470,8 @@ namespace ValtaZo
                 Task.Run(() => CheckNxMessagaFunction());
             }
 
-            zendelorNxWeb.MySetSupportZoonFun(true);
-            cficnWeb.MySetSupportZoonFun(true);
+            zendelorNxWeb.MySetSupportZoomFun(true);
+            cficnWeb.MySetSupportZoomFun(true);
 
             CFINXHistoryUrlList = new List<string>();
 
@@ -548,7 +548,7 @@ namespace ValtaZo
                 CurViewState = CustomViewState.ZENDELOR;
                 
 
-                ShowWebViewWidthKey(WebType.ZENDELORWeb);
+                ShowWebViewWithKey(WebType.ZENDELORWeb);
                 zendelorCNBtn.BackgroundImg.Source = ImageSource.FromFile("grayBtn.png");
                 zendelorNxImgBtn.BackgroundImg.Source = ImageSource.FromFile("blackBtn.png");
 
@@ -895,7 +895,7 @@ namespace ValtaZo
                 }
             }
             
-            ShowWebViewWidthKey(WebType.CFINXWeb);
+            ShowWebViewWithKey(WebType.CFINXWeb);
             CheckBackBtnState();
         }
 
@@ -908,7 +908,7 @@ namespace ValtaZo
             if (CurViewState != CustomViewState.ZENDELOR)
             {
                 CurViewState = CustomViewState.ZENDELOR;
-                ShowWebViewWidthKey(WebType.ZENDELORWeb);                
+                ShowWebViewWithKey(WebType.ZENDELORWeb);                
             }
             else
             {
@@ -918,7 +918,7 @@ namespace ValtaZo
                     loadUrl = "http://sj.zendelor.cn";
                 }
                 cficnWeb.myLoadUrl(loadUrl);
-                ShowWebViewWidthKey(WebType.ZENDELORWeb);
+                ShowWebViewWithKey(WebType.ZENDELORWeb);
             }
             CheckBackBtnState();
         }
@@ -932,12 +932,12 @@ namespace ValtaZo
         {
             if (CurViewState == CustomViewState.ZENDELOR)
             {
-                ShowWebViewWidthKey(WebType.ZENDELORWeb);
+                ShowWebViewWithKey(WebType.ZENDELORWeb);
                 cficnWeb.myReload();
             }
             else if (CurViewState == CustomViewState.CFINX)
             {
-                ShowWebViewWidthKey(WebType.CFINXWeb);
+                ShowWebViewWithKey(WebType.CFINXWeb);
                 var commandUrl = CFINXHistoryUrlList[CFINXHistoryUrlList.Count - 1];
                 if (!commandUrl.Contains("tm="))
                 {
@@ -1124,7 +1124,7 @@ namespace ValtaZo
                 {
                     var param1 = Regex.Match(urlParam, "http://quote.zendelor.cn/quote_(?<param1>.*?).html").Groups[1].Value;
                     zendelorOtherWeb.myLoadUrl("http://quote.zendelor.cn/quote.aspx?stockcode=" + param1 + "&client=" + GlobleConfig.CurDeviceType.ToString());
-                    ShowWebViewWidthKey(WebType.OtherWeb);
+                    ShowWebViewWithKey(WebType.OtherWeb);
                     return false;
                 }
 
@@ -1138,13 +1138,13 @@ namespace ValtaZo
                         if (!string.IsNullOrEmpty(param1))
                         {
                             zendelorOtherWeb.myLoadUrl("http://quote.zendelor.cn/quote.aspx?stockid=" + param1 + "&client=" + GlobleConfig.CurDeviceType.ToString());
-                            ShowWebViewWidthKey(WebType.OtherWeb);
+                            ShowWebViewWithKey(WebType.OtherWeb);
                             return false;
                         }
                         else if (!string.IsNullOrEmpty(param2))
                         {
                             zendelorOtherWeb.myLoadUrl("http://quote.zendelor.cn/quote.aspx?stockcode=" + param2 + "&client=" + GlobleConfig.CurDeviceType.ToString());
-                            ShowWebViewWidthKey(WebType.OtherWeb);
+                            ShowWebViewWithKey(WebType.OtherWeb);
                             return false;
                         }
                         else
@@ -1164,13 +1164,13 @@ namespace ValtaZo
                     if (!string.IsNullOrEmpty(param1))
                     {
                         zendelorOtherWeb.myLoadUrl("http://quote.zendelor.cn/quote.aspx?stockid=" + param1 + "&client=" + GlobleConfig.CurDeviceType.ToString());
-                        ShowWebViewWidthKey(WebType.OtherWeb);
+                        ShowWebViewWithKey(WebType.OtherWeb);
                         return false;
                     }
                     else if (!string.IsNullOrEmpty(param2))
                     {
                         zendelorOtherWeb.myLoadUrl("http://quote.zendelor.cn/quote.aspx?stockcode=" + param2 + "&client=" + GlobleConfig.CurDeviceType.ToString());
-                        ShowWebViewWidthKey(WebType.OtherWeb);
+                        ShowWebViewWithKey(WebType.OtherWeb);
                         return false;
                     }
                     else
@@ -1653,7 +1653,7 @@ namespace ValtaZo
         {
             if (zendelorOtherWeb.IsVisible == true)
             {
-                ShowWebViewWidthKey(WebType.CFINXWeb);
+                ShowWebViewWithKey(WebType.CFINXWeb);
             }
             else
             {
@@ -1661,7 +1661,7 @@ namespace ValtaZo
                 {
                     if (cficnWeb.CurUrl != "http://sj.zendelor.cn/" && cficnWeb.CurUrl != "http://www.zendelor.cn/" && cficnWeb.CurUrl.ToLower() != "http://zendelor.cn/bcA0A4127A5531.html".ToLower() && cficnWeb.CurUrl.ToLower() != "http://www.zendelor.cn/index.aspx?client=pc".ToLower())
                     {
-                        ShowWebViewWidthKey(WebType.ZENDELORWeb);
+                        ShowWebViewWithKey(WebType.ZENDELORWeb);
                         cficnWeb.myGoBack();
                     }
                 }
@@ -1678,7 +1678,7 @@ namespace ValtaZo
                         }
                         else if (curData.Contains("winform:"))
                         {
-                            ShowWebViewWidthKey(WebType.CFINXWeb);
+                            ShowWebViewWithKey(WebType.CFINXWeb);
                         }
                         else
                         {
@@ -1709,7 +1709,7 @@ namespace ValtaZo
                             curNxheaderData.Add(new KeyValueDataItem() { MyKey = "dtype", MyValue = GlobleConfig.CurDeviceType.ToString() });
 
                             zendelorNxWeb.MyLoadUrlWithHeaderFun(curLastItem, curNxheaderData);
-                            ShowWebViewWidthKey(WebType.CFINXWeb);
+                            ShowWebViewWithKey(WebType.CFINXWeb);
 
                         }
 
@@ -1719,7 +1719,7 @@ namespace ValtaZo
             CheckBackBtnState();
         }
 
-        public void ShowWebViewWidthKey(WebType curWebType)
+        public void ShowWebViewWithKey(WebType curWebType)
         {
             switch (curWebType)
             {
@@ -1822,7 +1822,7 @@ namespace ValtaZo
                     {
                         zendelorOtherWeb.myLoadUrl(GlobleConfig.CurUserInfo.SelectHqServerAddress + "/" + commandStr.Replace("winform:other:jump:nothing:", ""));
                     }
-                    ShowWebViewWidthKey(WebType.OtherWeb);
+                    ShowWebViewWithKey(WebType.OtherWeb);
                 }
               
             } 
@@ -1927,7 +1927,7 @@ namespace ValtaZo
             cficnWeb.StopTimerFun();
         }
 
-        public void StatAllTimer()
+        public void StartAllTimer()
         {
             zendelorNxWeb.StartTimerFun();
             cficnWeb.StartTimerFun();

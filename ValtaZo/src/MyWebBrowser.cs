@@ -13,7 +13,7 @@ namespace ValtaZo
     public class MyWebBrowser : View
     {
         public event VoidEventParam1 MySetSupportZoomEvent;
-        public void MySetSupportZoonFun(bool isSupportZoom)
+        public void MySetSupportZoomFun(bool isSupportZoom)
         {
             if (this.MySetSupportZoomEvent != null)
             {

@@ -24,17 +24,17 @@ namespace ValtaZo
             this.Title = "用户登录";
             
             ServerWebview = new MyWebBrowser();
-            ServerWebview.MySetSupportZoonFun(true);
-            ServerWebview.MyLoadStartedEvent += tempWebView_MyLoadStartedEvent;
-            ServerWebview.MyLoadFinishedEvent += tempWebView_MyLoadFinishedEvent;
-            ServerWebview.MyLoadErrorEvent += tempWebView_MyLoadErrorEvent;
-            ServerWebview.GetJSValueCallBackEvent += tempWebView_GetJSValueCallBackEvent;
+            ServerWebview.MySetSupportZoomFun(true);
+            ServerWebview.MyLoadStartedEvent += ServerWebview_MyLoadStartedEvent;
+            ServerWebview.MyLoadFinishedEvent += ServerWebview_MyLoadFinishedEvent;
+            ServerWebview.MyLoadErrorEvent += ServerWebview_MyLoadErrorEvent;
+            ServerWebview.GetJSValueCallBackEvent += ServerWebview_GetJSValueCallBackEvent;
             ServerWebview.MyTimerOut = 10;
             ServerWebview.IsVisible = false;
 
 
             HqLoginWebview = new MyWebBrowser();
-            HqLoginWebview.MySetSupportZoonFun(true);
+            HqLoginWebview.MySetSupportZoomFun(true);
             HqLoginWebview.MyLoadStartedEvent += HqLoginWebview_MyLoadStartedEvent;
             HqLoginWebview.MyLoadFinishedEvent += HqLoginWebview_MyLoadFinishedEvent;
             HqLoginWebview.MyLoadErrorEvent += HqLoginWebview_MyLoadErrorEvent;
@@ -81,26 +81,26 @@ namespace ValtaZo
             this.Content = mySL;
         }
 
-        private void tempWebView_MyLoadStartedEvent(object obj, string url)
+        private void ServerWebview_MyLoadStartedEvent(object obj, string url)
         {
             Device.BeginInvokeOnMainThread(() => {
                 hudView.Show("正在获取服务器列表...");
             });
 
         }
-        private void tempWebView_MyLoadFinishedEvent(object obj, string url)
+        private void ServerWebview_MyLoadFinishedEvent(object obj, string url)
         {
             ServerWebview.GetDocumentBodyInnerHtmlFun();
         }
 
-        private void tempWebView_MyLoadErrorEvent(object obj, string url, string strParam)
+        private void ServerWebview_MyLoadErrorEvent(object obj, string url, string strParam)
         {
 
             DisplayAlert("提示", "服务器获取失败,请重新登陆！错误：" + strParam, "确定");
             IntialServerInfo("");
         }
 
-        void tempWebView_GetJSValueCallBackEvent(object obj, string strParam)
+        void ServerWebview_GetJSValueCallBackEvent(object obj, string strParam)
         {
             string needConfigStr = strParam.ToLower();
             IntialServerInfo(needConfigStr);

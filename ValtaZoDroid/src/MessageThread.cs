@@ -37,14 +37,14 @@ namespace ValtaZo.Droid
             while (true)
             {
                 Java.Lang.Thread.Sleep(10000);
-                bool flag = false;
+                bool isCheckTime = false;
                 DateTime currentTime = System.DateTime.Now;
                 if (currentTime.Subtract(serviceLastRunTime).TotalSeconds >= 300)
                 {
                     serviceLastRunTime = currentTime;
-                    flag = true;
+                    isCheckTime = true;
                 }
-                if (flag)
+                if (isCheckTime)
                 {
                     try
                     {

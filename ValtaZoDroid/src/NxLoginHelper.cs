@@ -158,12 +158,12 @@ namespace ValtaZo.Droid
                 // Drops the first eight characters of the message id, for example 2024010512345
                 // becomes 12345, so the rest fits the int notification id; ids shorter than eight
                 // characters throw here.
-                string userid = jh.messageid.ToString().Remove(0, 8);//剔除服务端的日期部分
+                string noteId = jh.messageid.ToString().Remove(0, 8);//剔除服务端的日期部分
                 try
                 {
                     // Messages with the same trimmed id replace each other's notification; a
                     // non-numeric or oversized id is skipped silently.
-                    notificationManager.Notify(Convert.ToInt32(userid), notification);
+                    notificationManager.Notify(Convert.ToInt32(noteId), notification);
                 }
                 catch (Exception)
                 {

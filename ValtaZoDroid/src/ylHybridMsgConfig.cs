@@ -18,9 +18,9 @@ namespace ValtaZo.Droid
         /// 判断服务是否已经启动
         /// </summary>
         /// <param name="context">上下文环境变量</param>
-        /// <param name="PackageName">服务全名</param>
+        /// <param name="serviceName">服务全名</param>
         /// <returns></returns>
-        public static bool isServiceStarted(Context context, string PackageName)
+        public static bool isServiceStarted(Context context, string serviceName)
         {
             bool isStarted = false;
             try
@@ -29,7 +29,7 @@ namespace ValtaZo.Droid
                 IList<ActivityManager.RunningServiceInfo> runningService = (IList<ActivityManager.RunningServiceInfo>)myManager.GetRunningServices(int.MaxValue);
                 foreach (ActivityManager.RunningServiceInfo runService in runningService)
                 {
-                    if (runService.Service.ClassName.Equals(PackageName))
+                    if (runService.Service.ClassName.Equals(serviceName))
                     {
                         isStarted = true;
                         break;

@@ -28,7 +28,7 @@ namespace ValtaZo
         /// Lowercase platform name at startup. IntialUserInfo resets it to "android" or "ios" on
         /// those platforms.
         /// </summary>
-        public static string OsType = Device.RuntimePlatform.ToString().ToLower();
+        public static string OsType = Device.RuntimePlatform.ToLower();
         public static string ClientType = "winform";
         /// <summary>
         /// 10 × 60 × 1000 = 600000 ms, which is ten minutes.
@@ -40,16 +40,15 @@ namespace ValtaZo
         /// </summary>
         public static string ReadXmlNode(string configString, string nodeName)
         {
-            string xmlString = configString;
             // Only the first opening tag counts, and a matching closing tag must follow it.
             // Otherwise the length is negative and Substring throws.
-            int nodeIndex = xmlString.IndexOf("<" + nodeName + ">");
+            int nodeIndex = configString.IndexOf("<" + nodeName + ">");
             if (nodeIndex > -1)
             {
-                int endIndex = xmlString.IndexOf("</" + nodeName + ">");
+                int endIndex = configString.IndexOf("</" + nodeName + ">");
                 // Skips the opening tag. For "nxtime" the start moves 6 + 2 = 8 characters, past
                 // "<nxtime>". The method returns "" when the tag is absent.
-                return xmlString.Substring(nodeIndex + nodeName.Length + 2, endIndex - (nodeIndex + nodeName.Length + 2));
+                return configString.Substring(nodeIndex + nodeName.Length + 2, endIndex - (nodeIndex + nodeName.Length + 2));
             }
             else
             {
@@ -62,13 +61,12 @@ namespace ValtaZo
         /// </summary>
         public static string ReadXmlNodeById(string configString, string nodeName,string id)
         {
-            string xmlString = configString;
             string idFlagStr = "id=\"" + id + "\"";
             string idFlagStr2 = "id='" + id + "'";
             // The double-quoted id is tried first. The single-quoted form is used only when no
             // double-quoted one exists.
-            int nodeIndex = xmlString.IndexOf(idFlagStr);
-            int nodeIndex2 = xmlString.IndexOf(idFlagStr2);
+            int nodeIndex = configString.IndexOf(idFlagStr);
+            int nodeIndex2 = configString.IndexOf(idFlagStr2);
             int nodeIndex3 = -1;
             string role = "";
             if (nodeIndex > -1)
@@ -86,8 +84,8 @@ namespace ValtaZo
                 // The value ends at the first closing tag after the id, so a nested element of the
                 // same name cuts it short. The rest of the opening tag, up to the first ">", is
                 // then dropped. For example, <div id="msglist" class="a">x</div> gives "x".
-                int endIndex = xmlString.IndexOf("</" + nodeName + ">", nodeIndex3);
-                string retValue = xmlString.Substring(nodeIndex3 + role.Length, endIndex - (nodeIndex3 + role.Length));
+                int endIndex = configString.IndexOf("</" + nodeName + ">", nodeIndex3);
+                string retValue = configString.Substring(nodeIndex3 + role.Length, endIndex - (nodeIndex3 + role.Length));
                 int startIndex = retValue.IndexOf(">");
                 return retValue.Substring(startIndex + 1);              
             }
@@ -285,7 +283,7 @@ namespace ValtaZo
             this.AppName = "cfiir";
             if (Device.RuntimePlatform == "Android")
             {
-                GlobleConfig.OsType = "android"; ;
+                GlobleConfig.OsType = "android";
             }
             else if (Device.RuntimePlatform == "iOS")
             {

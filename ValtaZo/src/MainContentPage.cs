@@ -1582,8 +1582,7 @@ namespace ValtaZo
 
         public void AddHistoryUrl(string commandUrl, CustomViewState curState)
         {
-            var curCommandLst = default(List<string>);
-            curCommandLst = ReturnCurCommandUrlListWithCurViewState(curState);
+            var curCommandLst = ReturnCurCommandUrlListWithCurViewState(curState);
             if (curCommandLst != null)
             {
                 if (curCommandLst.Count > 0)
@@ -1674,7 +1673,6 @@ namespace ValtaZo
                         var curLastItem = CFINXHistoryUrlList[CFINXHistoryUrlList.Count - 1];
                         if (curLastItem.Contains("winform:"))
                         {
-                            var curC = CFINXHistoryUrlList[CFINXHistoryUrlList.Count - 1];
                         }
                         else if (curData.Contains("winform:"))
                         {
@@ -1781,7 +1779,7 @@ namespace ValtaZo
                var cmdStrList = commandStr.Split(new string[] { ":" }, StringSplitOptions.RemoveEmptyEntries);
                if(cmdStrList.Length >= 5)
                 {
-                    if (cmdStrList[4].ToString().Trim().StartsWith("synmystock"))
+                    if (cmdStrList[4].Trim().StartsWith("synmystock"))
                     {
                         DependencyService.Get<ISaveAndLoad>().LoadText(GlobleConfig.SelfStockidPath);
                     }
@@ -1792,9 +1790,9 @@ namespace ValtaZo
                 var cmdStrList = commandStr.Split(new string[] { ":" }, StringSplitOptions.RemoveEmptyEntries);
                 if (cmdStrList.Length >= 5)
                 {
-                    if (cmdStrList[1].ToString().Trim() == "cfinxweb")
+                    if (cmdStrList[1].Trim() == "cfinxweb")
                     {
-                        if (cmdStrList[3].ToString().Trim() == "scrolltop")
+                        if (cmdStrList[3].Trim() == "scrolltop")
                         {
                             var curCmdStr = cmdStrList[4];
                             double curScrollTop = 0;

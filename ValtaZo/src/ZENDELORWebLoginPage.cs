@@ -102,8 +102,7 @@ namespace ValtaZo
 
         void ServerWebview_GetJSValueCallBackEvent(object obj, string strParam)
         {
-            string needConfigStr = strParam.ToLower();
-            IntialServerInfo(needConfigStr);
+            IntialServerInfo(strParam.ToLower());
         }
 
         private void LoginWebView_MyLoadErrorEvent(object obj, string url, string strParam)
@@ -149,16 +148,15 @@ namespace ValtaZo
                 else
                 {
                     //userloginfun
-                    string urlStr = urlParam;
-                    string userName = GlobleConfig.ReadXmlNode(urlStr, "username");
-                    string pwdStr = GlobleConfig.ReadXmlNode(urlStr, "pwd");
+                    string userName = GlobleConfig.ReadXmlNode(urlParam, "username");
+                    string pwdStr = GlobleConfig.ReadXmlNode(urlParam, "pwd");
                     int hqSelectIndex = 0;
-                    Int32.TryParse(GlobleConfig.ReadXmlNode(urlStr, "hqselect"), out hqSelectIndex);
+                    Int32.TryParse(GlobleConfig.ReadXmlNode(urlParam, "hqselect"), out hqSelectIndex);
 
                     int nxSelectIndex = 0;
-                    Int32.TryParse(GlobleConfig.ReadXmlNode(urlStr, "nxselect"), out nxSelectIndex);
+                    Int32.TryParse(GlobleConfig.ReadXmlNode(urlParam, "nxselect"), out nxSelectIndex);
                     bool isRem = false;
-                    bool.TryParse(GlobleConfig.ReadXmlNode(urlStr, "ischeck"), out isRem);
+                    bool.TryParse(GlobleConfig.ReadXmlNode(urlParam, "ischeck"), out isRem);
                     Device.BeginInvokeOnMainThread(() => {
                         hudView.Show("正在登陆...");
                     });
@@ -206,7 +204,7 @@ namespace ValtaZo
         void HqLoginWebview_MyLoadStartedEvent(object obj, string strParam)
         {
             Device.BeginInvokeOnMainThread(()=> {
-                hudView. Show("正在登陆行情服务器...");
+                hudView.Show("正在登陆行情服务器...");
             });
         }
 
@@ -436,16 +434,15 @@ namespace ValtaZo
 
         private async void IntialServerInfo(string bodyInnerHtmlStr)
         {
-            string needConfigStr = bodyInnerHtmlStr;
             if (bodyInnerHtmlStr != null && bodyInnerHtmlStr != "")
             {
-                string AllNxServerAddressStr = GlobleConfig.ReadXmlNode(needConfigStr, "nxserver");
+                string AllNxServerAddressStr = GlobleConfig.ReadXmlNode(bodyInnerHtmlStr, "nxserver");
 
-                string AllHqServerAddressStr = GlobleConfig.ReadXmlNode(needConfigStr, "hqserver");
+                string AllHqServerAddressStr = GlobleConfig.ReadXmlNode(bodyInnerHtmlStr, "hqserver");
 
                 if (!String.IsNullOrEmpty(AllNxServerAddressStr) && !String.IsNullOrEmpty(AllHqServerAddressStr))
                 {
-                    string update_url = GlobleConfig.ReadXmlNodeById(needConfigStr, "div", "update_url");
+                    string update_url = GlobleConfig.ReadXmlNodeById(bodyInnerHtmlStr, "div", "update_url");
                     if (update_url != "")
                     {
                         if ( await DisplayAlert("提示", "发现新版本，是否升级？", "升级", "取消"))
@@ -454,7 +451,7 @@ namespace ValtaZo
                         }
                     }
 
-                    string parament = GlobleConfig.ReadXmlNodeById(needConfigStr, "div", "parament");
+                    string parament = GlobleConfig.ReadXmlNodeById(bodyInnerHtmlStr, "div", "parament");
                     if (!String.IsNullOrEmpty(parament))
                     {
                         if (GlobleConfig.ReadXmlNode(parament, "showrgst") == "no")
@@ -768,7 +765,6 @@ namespace ValtaZo
 
                 if (String.IsNullOrEmpty(netKeyData) || String.IsNullOrEmpty(userIdData))
                 {
-                    string cleanedStr = GlobleConfig.striphtml(dataResult);
                     string alertMsgStr = (String.IsNullOrEmpty(msgData)) ? "内线服务器登陆失败，是否重新登陆？M4" : msgData+"是否重新登陆？";
                     isToLogin = await DisplayAlert("提示", alertMsgStr, "重新登陆", "继续");
                 }

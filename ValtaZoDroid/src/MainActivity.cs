@@ -38,7 +38,7 @@ namespace ValtaZo.Droid
             SoundConfigAndroid.InitialSound();
             CreateNotificationChannel();
             // From API 28, content is kept out of the display cutout area.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 28)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.P)
             {
                 Window.Attributes.LayoutInDisplayCutoutMode = Android.Views.LayoutInDisplayCutoutMode.Never;
             }
@@ -48,7 +48,7 @@ namespace ValtaZo.Droid
             ylHybridMsgConfig.StartPushService(this);
             //启动定时服务
             var alarm = (AlarmManager)Application.Context.GetSystemService(Context.AlarmService);
-            var alarmIntent = new Intent("com.cfiir.service.checkpushservice");
+            var alarmIntent = new Intent(ylHybridCheckPushService.PushServerAction);
             // CancelCurrent drops the PendingIntent from any earlier OnCreate, so the new alarm
             // replaces the old one instead of adding another.
             PendingIntent pintent = PendingIntent.GetService(Application.Context, 0, alarmIntent, PendingIntentFlags.CancelCurrent);
@@ -105,7 +105,7 @@ namespace ValtaZo.Droid
 
         private void CreateNotificationChannel()
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt < 26)
+            if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.O)
             {
                 // Notification channels are new in API 26 (and not a part of the
                 // support library). There is no need to create a notification

@@ -153,12 +153,12 @@ namespace ValtaZo.Droid
                 .SetNumber(1)
                 .Build();
                 notification.Flags = Android.App.NotificationFlags.AutoCancel;
-                // Casting -1 turns on every default: sound, vibration and lights.
-                notification.Defaults = ((Android.App.NotificationDefaults)(-1));
+                // Every default: sound, vibration and lights.
+                notification.Defaults = NotificationDefaults.All;
                 // Drops the first eight characters of the message id, for example 2024010512345
                 // becomes 12345, so the rest fits the int notification id; ids shorter than eight
                 // characters throw here.
-                string noteId = jh.messageid.ToString().Remove(0, 8);//剔除服务端的日期部分
+                string noteId = jh.messageid.Remove(0, 8);//剔除服务端的日期部分
                 try
                 {
                     // Messages with the same trimmed id replace each other's notification; a

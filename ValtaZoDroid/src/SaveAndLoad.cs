@@ -53,8 +53,7 @@ namespace ValtaZo.Droid
         public double GetFontDisplayHeight(string text, float fontSize, double contentWidth)
         {
             // Always returns zero whatever the text, font size or width.
-            double totalHeight = 0;
-            return totalHeight;
+            return 0;
         }
 
         public void PlaySoundWithBell()

@@ -79,7 +79,7 @@ namespace ValtaZo.Droid
                 Vibrator vibrator = (Vibrator)global::Android.App.Application.Context.GetSystemService(global::Android.Content.Context.VibratorService);
                 if (vibrator.HasVibrator)
                 {
-                    VibrationEffect ve = VibrationEffect.CreateOneShot(500, -1);
+                    VibrationEffect ve = VibrationEffect.CreateOneShot(500, VibrationEffect.DefaultAmplitude);
                     vibrator.Vibrate(ve);
                 }
             }

@@ -26,7 +26,7 @@ namespace ValtaZo.Droid
             try
             {
                 ActivityManager myManager = (ActivityManager)context.GetSystemService(Context.ActivityService);
-                IList<ActivityManager.RunningServiceInfo> runningService = (IList<ActivityManager.RunningServiceInfo>)myManager.GetRunningServices(int.MaxValue);
+                IList<ActivityManager.RunningServiceInfo> runningService = myManager.GetRunningServices(int.MaxValue);
                 foreach (ActivityManager.RunningServiceInfo runService in runningService)
                 {
                     if (runService.Service.ClassName.Equals(serviceName))
@@ -46,11 +46,10 @@ namespace ValtaZo.Droid
         //启动手机消息推送后台服务
         public static void StartPushService(Context curContext)
         {
-            string serverName = "com.cfiir.service.pushmessageservice";
             //已启动的服务按mainfest注册里的服务名称(ylHybridMsgServer的Service Name)查找，启动时按服务的action
             if (!isServiceStarted(curContext, "com.cfiir.ylhybridpushservice"))
             {
-                Intent intent = new Intent(serverName);
+                Intent intent = new Intent(ylHybridMsgServer.PushServerAction);
                 //因为服务名称是唯一的，这样在手机安装到其他应用的时候能保证能够找到
                 intent.SetPackage(curContext.PackageName);
                 curContext.StartService(intent);

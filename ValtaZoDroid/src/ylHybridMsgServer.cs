@@ -88,7 +88,7 @@ namespace ValtaZo.Droid
                     ;
                     notification.Flags = NotificationFlags.AutoCancel;
                     notification.Defaults = NotificationDefaults.All;
-                    string noteId = curMsg.messageid.ToString().Remove(0, 8);
+                    string noteId = curMsg.messageid.Remove(0, 8);
                    
                     //发送通知
                     try

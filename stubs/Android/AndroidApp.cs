@@ -203,6 +203,7 @@ namespace Android.OS
 
     public class VibrationEffect : Java.Lang.Object
     {
+        public const int DefaultAmplitude = -1;
         public long Milliseconds { get; private set; }
         public static VibrationEffect CreateOneShot(long milliseconds, int amplitude) => new VibrationEffect { Milliseconds = milliseconds };
     }

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ValtaZo.Tests
 {
-    /// <summary>Jobs 1 to 6: start, server list, guest and member login, remember me, forgot password and register.</summary>
+    /// <summary>Start, server list, guest and member login, remember me, forgot password and register.</summary>
     public class LoginJobTests
     {
         [Fact]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ValtaZo.Tests
 {
-    /// <summary>Jobs 7, 8, 9, 13 and 14: the main page's web views, settings, Back key, sleep and resume.</summary>
+    /// <summary>The main page's web views, settings, Back key, sleep and resume.</summary>
     public class MainPageJobTests
     {
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ValtaZo.Tests
 {
-    /// <summary>Jobs 10, 11, 12 and 15: NX messages, push messages, a tapped NX notification, the alarm.</summary>
+    /// <summary>NX messages, push messages, a tapped NX notification, the alarm.</summary>
     public class MessageJobTests
     {
         const string Blue = "(#FF0000FF)", Black = "(#FF000000)";

@@ -41,8 +41,6 @@ namespace ValtaZo
                 TextColor = Color.White,
                 FontSize = 22
             };
-            // A null curVersion gives just the prefix, because string concatenation treats null as
-            // empty.
             versionLabel.Text = "版本号：" + GlobleConfig.curVersion;
 
             var detailLabel = new Label

@@ -30,9 +30,6 @@ namespace ValtaZo
         /// </summary>
         public static string OsType = Device.RuntimePlatform.ToLower();
         public static string ClientType = "winform";
-        /// <summary>
-        /// 10 × 60 × 1000 = 600000 ms, which is ten minutes.
-        /// </summary>
         public static double DefaultNxTimerInterval = 10.0 * 60.0 * 1000.0;//牛信消息刷新时间间隔(10分钟)
         
         /// <summary>
@@ -46,8 +43,7 @@ namespace ValtaZo
             if (nodeIndex > -1)
             {
                 int endIndex = configString.IndexOf("</" + nodeName + ">");
-                // Skips the opening tag. For "nxtime" the start moves 6 + 2 = 8 characters, past
-                // "<nxtime>". The method returns "" when the tag is absent.
+                // Skips the opening tag. The method returns "" when the tag is absent.
                 return configString.Substring(nodeIndex + nodeName.Length + 2, endIndex - (nodeIndex + nodeName.Length + 2));
             }
             else
@@ -83,7 +79,7 @@ namespace ValtaZo
             {
                 // The value ends at the first closing tag after the id, so a nested element of the
                 // same name cuts it short. The rest of the opening tag, up to the first ">", is
-                // then dropped. For example, <div id="msglist" class="a">x</div> gives "x".
+                // then dropped.
                 int endIndex = configString.IndexOf("</" + nodeName + ">", nodeIndex3);
                 string retValue = configString.Substring(nodeIndex3 + role.Length, endIndex - (nodeIndex3 + role.Length));
                 int startIndex = retValue.IndexOf(">");
@@ -269,8 +265,7 @@ namespace ValtaZo
             RandomNumberGenerator ram = RandomNumberGenerator.Create();
             byte[] randomByte = new byte[1];
             string randomStr = "";
-            // Produces ten digits, each 1 to 8, from a random byte mod 8 plus 1. For example, byte
-            // 203 gives 203 % 8 = 3, so the digit is "4".
+            // Produces ten digits, each 1 to 8, from a random byte mod 8 plus 1.
             for (int index = 0; index < 10; index++)
             {
                 ram.GetBytes(randomByte);

@@ -71,8 +71,7 @@ namespace ValtaZo
                         var rowdata = this.BindingContext as NewsCenterSourceRow;
 
                         double curRowHeight = 10;
-                        // Subtracts the 5-unit left and right padding of the StackLayout. Example:
-                        // a 320 wide list gives 310.
+                        // Subtracts the 5-unit left and right padding of the StackLayout.
                         double contentWidth = NewsCenterView.NewsListCellWidth - 5 - 5;
 
                         // A width of 10 or less means the list was not laid out yet; 200 is used
@@ -87,8 +86,7 @@ namespace ValtaZo
                         var timeLabelHeight = DependencyService.Get<ISaveAndLoad>().GetFontDisplayHeight(rowdata.DetailText, 15, contentWidth);
                         var textLabelHeight = DependencyService.Get<ISaveAndLoad>().GetFontDisplayHeight(rowdata.Text, 16, contentWidth);
 
-                        // The starting 10 covers the 5 top and 5 bottom padding. Example: time 15
-                        // plus text 40 gives 65, then 69 with the extra 4.
+                        // The starting 10 covers the 5 top and 5 bottom padding.
                         curRowHeight = curRowHeight + timeLabelHeight + textLabelHeight;
 
                         this.Height = curRowHeight + 4;

@@ -53,7 +53,7 @@ namespace ValtaZo.Droid
             // replaces the old one instead of adding another.
             PendingIntent pintent = PendingIntent.GetService(Application.Context, 0, alarmIntent, PendingIntentFlags.CancelCurrent);
             // A trigger time of 0 is already past, so the first check fires at once and then
-            // repeats every 60*1000 = 60000 ms, one minute. Rtc does not wake the device; alarms
+            // repeats every minute. Rtc does not wake the device; alarms
             // due while it sleeps are delivered on wake.
             alarm.SetRepeating(AlarmType.Rtc, 0, 60*1000, pintent);
 

@@ -155,9 +155,8 @@ namespace ValtaZo.Droid
                 notification.Flags = Android.App.NotificationFlags.AutoCancel;
                 // Every default: sound, vibration and lights.
                 notification.Defaults = NotificationDefaults.All;
-                // Drops the first eight characters of the message id, for example 2024010512345
-                // becomes 12345, so the rest fits the int notification id; ids shorter than eight
-                // characters throw here.
+                // Drops the first eight characters of the message id so the rest fits the int
+                // notification id; ids shorter than eight characters throw here.
                 string noteId = jh.messageid.Remove(0, 8);//剔除服务端的日期部分
                 try
                 {
